@@ -1,0 +1,331 @@
+using System.Runtime.InteropServices;
+using System.ServiceProcess;
+using Microsoft.Extensions.Logging;
+using QuavoFen;
+using QuavoFen.Models;
+
+namespace TelraVo;
+
+/// <summary>
+/// Runs four periodic jobs on thread-pool timers; each callback finds its own TimerInfo by the list
+/// index passed as timer state.
+/// </summary>
+public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
+{
+    #region private variables
+
+    private readonly ILogger<GalrotixMonitorTimerWorker> _logger;
+    private UpdateManager _updateManager;
+    private MpsMonitoringManager _mpsMonitoringManager;
+    private List<TimerInfo> _timers = new List<TimerInfo>();
+
+    private readonly object _performCheckLock = new object();
+
+    #endregion
+
+    public GalrotixMonitorTimerWorker(ILogger<GalrotixMonitorTimerWorker> logger)
+    {
+        _logger = logger;
+
+        _updateManager = new UpdateManager("GalroTixMpsSvc", _logger);
+        _mpsMonitoringManager = new MpsMonitoringManager(_logger);
+
+        _logger.LogInformation("*** MONITORING RELEASE ***");
+    }
+
+    #region public methods
+
+    /// <summary>
+    /// Each timer's state is _timers.Count read before the Add, which equals the index the new
+    /// entry ends up at; reordering or inserting entries must keep that match.
+    /// </summary>
+    public void SetupTimers()
+    {
+        //Section to setup timers.
+        _timers.Add(new TimerInfo
+                    {
+                        Name = "UPDATE",
+                        Timer = new Timer(UpdateTimer,
+                                          _timers.Count,
+                                          TimeSpan.FromMinutes(10),
+                                          TimeSpan.FromMinutes(1440)),
+                        CurrentInterval = 60
+                    });
+        _timers.Add(new TimerInfo
+                    {
+                        Name = "MONITORING",
+                        Timer = new Timer(MonitoringTimer,
+                                          _timers.Count,
+                                          TimeSpan.FromMinutes(10),
+                                          TimeSpan.FromMinutes(10)),
+                        CurrentInterval = 10
+                    });
+        _timers.Add(new TimerInfo
+                    {
+                        Name = "CMD_GET_TIMER",
+                        Timer = new Timer(CmdGetTimer,
+                                          _timers.Count,
+                                          TimeSpan.FromMinutes(10),
+                                          TimeSpan.FromMinutes(10)),
+                        CurrentInterval = 10
+                    });
+        // No CurrentInterval is set here, so the first server interval for this timer always
+        // differs and triggers a Change.
+        _timers.Add(new TimerInfo
+                    {
+                        Name = "ACTIVATE_UPDATER_SERVICE_TIMER",
+                        Timer = new Timer(ActivateUpdateServiceTimer,
+                                          _timers.Count,
+                                          TimeSpan.FromMinutes(10),
+                                          TimeSpan.FromMinutes(60))
+                    });
+    }
+
+    public void StopTimers()
+    {
+        //Section to stop Timers
+        _timers.ForEach(ti =>
+                        {
+                            // Stops further callbacks before disposal; a callback already running
+                            // can still index _timers after Clear and throw.
+                            ti.Timer.Change(Timeout.Infinite, Timeout.Infinite);
+                            ti.Timer.Dispose();
+                        });
+        _timers.Clear();
+    }
+
+    public override Task StartAsync(CancellationToken cancellationToken)
+    {
+        //Setup Timers
+        SetupTimers();
+        IsRunning = true;
+        return Task.CompletedTask;
+    }
+
+    public override Task StopAsync(CancellationToken cancellationToken)
+    {
+        StopTimers();
+        IsRunning = false;
+
+        _logger.LogDebug("OnStop");
+        return Task.CompletedTask;
+    }
+
+    #endregion
+
+    #region private methods
+
+    /// <summary>
+    /// Returns true, meaning run now, when settings or the interval list are missing, when no
+    /// interval matches, or on any error. First throws when no code matches, so that case also ends
+    /// up true via the catch.
+    /// </summary>
+    private bool CheckPerformInterval(DateTime lastTime,
+                                      int intervalCode)
+    {
+        lock (_performCheckLock)
+        {
+            try
+            {
+                var interval = _mpsMonitoringManager.MonitoringSettings?.Intervals?.First(i => i.Code == intervalCode);
+
+                if (interval != null)
+                {
+                    // With a 10-minute interval at 12:00 UTC this gives 11:50; the job runs only
+                    // if it last ran before 11:50.
+                    var intervalUtcNow = DateTime.UtcNow - TimeSpan.FromMinutes(interval.Interval);
+                    _logger.LogInformation($"CheckPerformInterval...:LastExecuteTime|{lastTime:s}|IntervalUtcNow|{intervalUtcNow:s}");
+
+                    return interval is null || lastTime < intervalUtcNow;
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                _logger.LogError($"CheckPerformInterval:{e.Message}=>{e.StackTrace}");
+            }
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Applies a server-sent period in minutes to one timer; the next tick after a change comes one
+    /// minute later. A missing code makes First throw, which is only logged.
+    /// </summary>
+    private void CheckAndApplyInterval(int code,
+                                       int timerIndex)
+    {
+        try
+        {
+            var interval = _mpsMonitoringManager.MonitoringSettings?.Intervals?.First(i => i.Code == code)?.Interval;
+            if (interval != null)
+            {
+                if (_timers[timerIndex].CurrentInterval != interval)
+                {
+                    _logger.LogInformation($"***** Now check and applying interval: {code} <=> {timerIndex} ===>    {interval}");
+                    _timers[timerIndex].CurrentInterval = interval;
+                    _timers[timerIndex].Timer.Change(TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(interval.Value));
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            _logger.LogInformation($"##### timer code: {code}, timer index: {timerIndex} => No timer settings to be applied... {e.Message}:{e.StackTrace}");
+        }
+    }
+
+    #endregion
+
+    #region Timers
+
+    private void UpdateTimer(object state)
+    {
+        // UpdateTimer has no busy flag, so overlapping ticks can both pass the interval check.
+        TimerInfo timer = _timers[(int)state];
+        const int intervalCode = 102;
+        if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
+        {
+            return;
+        }
+
+        timer.LastExecuteTime = DateTime.UtcNow;
+        var dtA = DateTime.Now;
+        try
+        {
+            _updateManager.OnScheduledTimedEvent();
+
+            CheckAndApplyInterval(intervalCode, (int)state);
+        }
+        catch (Exception )
+        {
+            _logger.LogError($"UpdateTimer Error");
+        }
+
+        _logger.LogInformation($"UpdateTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+    }
+
+    private void MonitoringTimer(object state)
+    {
+        TimerInfo timer = _timers[(int)state];
+
+        const int intervalCode = 101;
+
+        // IsBusy skips a tick while a previous monitoring run is still going; it is reset even
+        // after an exception because the catch swallows it.
+        if (timer.IsBusy || !CheckPerformInterval(timer.LastExecuteTime, intervalCode))
+        {
+            return;
+        }
+
+        timer.LastExecuteTime = DateTime.UtcNow;
+        timer.IsBusy = true;
+
+        var dtA = DateTime.Now;
+
+        try
+        {
+            _mpsMonitoringManager.MpsMonitoringServiceEvent(null);
+
+            CheckAndApplyInterval(intervalCode, (int)state);
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e.Message + " ==> " + e.StackTrace);
+        }
+
+        timer.IsBusy = false;
+        _logger.LogInformation($"MonitoringTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+
+    }
+
+    private void CmdGetTimer(object state)
+    {
+        TimerInfo timer = _timers[(int)state];
+        const int intervalCode = 1;
+        if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
+        {
+            return;
+        }
+
+        timer.LastExecuteTime = DateTime.UtcNow;
+
+        var dtA = DateTime.Now;
+
+        try
+        {
+            // Blocks the timer thread until the async command processing finishes, so this
+            // callback's duration covers the whole command run.
+            Task.Run(async () => { await _mpsMonitoringManager.ProcessCommand(); }).Wait();
+
+            CheckAndApplyInterval(intervalCode, (int)state);
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e.Message + " ==> " + e.StackTrace);
+        }
+
+        _logger.LogInformation($"CmdGetTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+    }
+
+    private void ActivateUpdateServiceTimer(object state)
+    {
+        TimerInfo timer = _timers[(int)state];
+        // Shares interval code 1 with CmdGetTimer, so the server's command-fetch interval also
+        // drives this timer's period and gating.
+        const int intervalCode = 1;
+        if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
+        {
+            return;
+        }
+
+        timer.LastExecuteTime = DateTime.UtcNow;
+
+        var dtA = DateTime.Now;
+
+        var isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+
+        if (isWindows)
+        {
+
+            ServiceController sc = new ServiceController
+                                   {
+                                       ServiceName = "GalrotixMpsUpdateService"
+                                   };
+
+            //check service status 
+            try
+            {
+                if ((sc.Status.Equals(ServiceControllerStatus.Stopped)) ||
+                    (sc.Status.Equals(ServiceControllerStatus.Paused)))
+                {
+                    sc.Start();
+                    // Waits with no timeout; if the service never reaches Running, this timer
+                    // thread stays blocked.
+                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                }
+            }
+            catch (Exception )
+            {
+                _logger.LogError($"Could not start the GalrotixMpsUpdatorService service.");
+            }
+        }
+        else
+        {
+            ProcessManager.ActivateService("SelreLin", "/root/GalrotixMpsServicesLinux/SelreLin");
+        }
+
+        // Runs even when starting the service failed, since that exception is caught above.
+        CheckAndApplyInterval(intervalCode, (int)state);
+
+        _logger.LogInformation($"ActivateUpdatorServiceTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+
+    }
+
+    #endregion
+
+
+    public override void Dispose()
+    {
+    }
+
+}
