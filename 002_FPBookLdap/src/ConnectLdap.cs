@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.DirectoryServices.Protocols;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -141,11 +142,10 @@ namespace FPBookLdap
                     ldapConnection.AuthType = AuthType.Kerberos;
                     break;
                 default:
-                    // Any value outside the named enum members is passed through as an invalid
-                    // AuthType instead of being rejected here, so the failure surfaces later, when
-                    // the connection binds.
-                    ldapConnection.AuthType = (AuthType)(-1);
-                    break;
+                    // Any value outside the named enum members is refused here: Connect returns
+                    // false and GetErrMsg gives the reason.
+                    SetErrMsg(new InvalidEnumArgumentException(nameof(NAuthType), (int)NAuthType, typeof(AUTHTYPE)));
+                    return false;
             }
             if (BNeedLogon)
             {
@@ -173,10 +173,11 @@ namespace FPBookLdap
             }
             ldapConnection.SessionOptions.ProtocolVersion = 3;
             ldapConnection.SessionOptions.SecureSocketLayer = BSSL;
-            if (BSSL)
+            if (BSSL && OperatingSystem.IsWindows())
             {
-                // The callback is attached only when SSL is on. Without SSL the session has no
-                // certificate check to customize.
+                // The callback is attached only when SSL is on, and only on Windows: elsewhere the
+                // library refuses it, and libldap checks the certificate against its own trust
+                // settings (LDAPTLS_CACERT, ldap.conf).
                 ldapConnection.SessionOptions.VerifyServerCertificate = ServerCallback;
             }
             if (NTimeout > 0)
@@ -224,8 +225,8 @@ namespace FPBookLdap
             }
             try
             {
-                // Bind is the first step that contacts the server, so bad credentials, an
-                // unreachable host and an invalid auth type all surface here as exceptions.
+                // Bind is the first step that contacts the server, so bad credentials and an
+                // unreachable host surface here as exceptions.
                 ldapConnection.Bind();
             }
             catch (Exception e)

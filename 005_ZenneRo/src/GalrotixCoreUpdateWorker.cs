@@ -47,7 +47,7 @@ namespace ZenneRo
 
                     // Cleanup runs on every pass, whether or not an update happened; a missing
                     // folder throws and is logged below.
-                    DeleteLogsFilesForWindows(baseDirectory + "\\logs");
+                    DeleteLogsFilesForWindows(baseDirectory + "Logs");
                 }
                 catch (Exception e)
                 {

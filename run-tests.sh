@@ -1,0 +1,80 @@
+#!/bin/bash
+# The one build-and-test command: builds, installs what the tests need, makes the test
+# namespaces of PROJECT.md ("agent" 10.77.0.1, "printer" 10.77.0.2), starts slapd in agent and
+# snmpd in printer, runs the tests inside agent, then stops what it started and deletes the namespaces.
+set -eu
+cd "$(dirname "$0")"
+ROOT=$PWD
+INSTALL_DIR=/root/GalrotixMpsServicesLinux
+export PATH=$PATH:/usr/sbin:/sbin
+
+# Debian's packages the tests need, installed when missing (services are not started by apt).
+need=""
+for p in slapd:slapd ldapsearch:ldap-utils snmpd:snmpd snmpget:snmp snmptrapd:snmptrapd ip:iproute2 pkill:procps openssl:openssl; do
+    command -v "${p%%:*}" >/dev/null 2>&1 || need="$need ${p#*:}"
+done
+ldconfig -p | grep -q 'libldap-2\.5\.so\.0' || need="$need libldap-2.5-0"
+if [ -n "$need" ]; then
+    printf '#!/bin/sh\nexit 101\n' > /usr/sbin/policy-rc.d && chmod +x /usr/sbin/policy-rc.d
+    apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $need
+    rm -f /usr/sbin/policy-rc.d
+fi
+
+# Build; 005 and its update script are installed as the README says.
+dotnet build GalrotixMps.slnx --disable-build-servers
+dotnet publish 005_ZenneRo/ZenneRo.csproj --disable-build-servers -o "$INSTALL_DIR"
+install -D -m 755 005_ZenneRo/src/GalroTixCore.sh /srv/GalrotixAgent/updateShells/GalroTixCore.sh
+
+RUN=$(mktemp -d)
+PIDS=""
+cleanup() {
+    for pid in $PIDS; do kill "$pid" 2>/dev/null || true; done
+    for pid in $PIDS; do wait "$pid" 2>/dev/null || true; done
+    ip netns del agent 2>/dev/null || true
+    ip netns del printer 2>/dev/null || true
+    rm -rf "$RUN"
+}
+trap cleanup EXIT
+
+ip netns del agent 2>/dev/null || true
+ip netns del printer 2>/dev/null || true
+ip netns add agent
+ip netns add printer
+ip link add veth-agent netns agent type veth peer name veth-printer netns printer
+ip -n agent addr add 10.77.0.1/24 dev veth-agent
+ip -n printer addr add 10.77.0.2/24 dev veth-printer
+for ns in agent printer; do
+    ip -n $ns link set lo up
+done
+ip -n agent link set veth-agent up
+ip -n printer link set veth-printer up
+
+# slapd on 127.0.0.1 in agent, ldap and ldaps, with a certificate made here.
+openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost \
+    -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" \
+    -keyout "$RUN/server.key" -out "$RUN/server.crt" 2>/dev/null
+mkdir "$RUN/ldap"
+sed "s|@RUN@|$RUN|g" tests/ldap/slapd.conf > "$RUN/slapd.conf"
+slapadd -f "$RUN/slapd.conf" -l tests/ldap/directory.ldif
+ip netns exec agent slapd -d 0 -f "$RUN/slapd.conf" -h "ldap://127.0.0.1/ ldaps://127.0.0.1/" > "$RUN/slapd.log" 2>&1 &
+PIDS="$PIDS $!"
+export LDAPTLS_CACERT=$RUN/server.crt
+
+# snmpd on UDP 161 in printer.
+mkdir "$RUN/snmp"
+ip netns exec printer env SNMP_PERSISTENT_DIR="$RUN/snmp" MIBS= snmpd -f -Lo -C -c tests/snmp/snmpd.conf udp:161 > "$RUN/snmpd.log" 2>&1 &
+PIDS="$PIDS $!"
+
+for i in $(seq 50); do
+    ip netns exec agent ldapsearch -x -H ldap://127.0.0.1 -b "" -s base >/dev/null 2>&1 &&
+        ip netns exec agent snmpget -v2c -c public -t 0.2 -r 0 10.77.0.2 1.3.6.1.2.1.1.5.0 >/dev/null 2>&1 && break
+    sleep 0.2
+done
+
+# "--shell [bash arguments]" gives a shell inside agent with all this running, instead of the tests.
+if [ "${1:-}" = "--shell" ]; then
+    shift
+    ip netns exec agent bash "$@"
+else
+    ip netns exec agent dotnet test GalrotixMps.slnx --no-build "$@"
+fi
