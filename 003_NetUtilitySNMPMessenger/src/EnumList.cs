@@ -284,4 +284,45 @@ namespace NetUtility.SNMPMessenger {
         EndOfMibView,
 
     }
+    /// <summary>
+    /// Generic trap types of an SNMPv1 trap (RFC 1157)
+    /// </summary>
+    [System.Serializable]
+    public enum SnmpTrapType {
+
+        /// <summary>
+        /// The agent is reinitializing and its configuration may change
+        /// </summary>
+        ColdStart = 0,
+
+        /// <summary>
+        /// The agent is reinitializing and its configuration is unchanged
+        /// </summary>
+        WarmStart = 1,
+
+        /// <summary>
+        /// A communication link has failed
+        /// </summary>
+        LinkDown = 2,
+
+        /// <summary>
+        /// A communication link has come up
+        /// </summary>
+        LinkUp = 3,
+
+        /// <summary>
+        /// A message was not properly authenticated
+        /// </summary>
+        AuthenticationFailure = 4,
+
+        /// <summary>
+        /// An EGP peer was marked down
+        /// </summary>
+        EgpNeighborLoss = 5,
+
+        /// <summary>
+        /// An enterprise-specific event; SpecificTrap tells which
+        /// </summary>
+        EnterpriseSpecific = 6,
+    }
 }

@@ -165,8 +165,8 @@ namespace NetUtility.SNMPMessenger
         public static SnmpResponse Get(string agentIP, int agentPort, string community, int receiveTimeout, byte[] messageBytes, params string[] oid)
         {
             SnmpResponse response = null;
-            GetRequestPDU getRequestPdu = SnmpHelper.BuildGetPdu(oid);
-            SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getRequestPdu);
+            // The reply is matched against the request inside the caller's bytes, which are sent.
+            SnmpMessage snmpMessage = SnmpHelper.GetSnmpMessage(BERHelper.Decode(messageBytes) as Asn1Sequence);
             SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, messageBytes);
             if (resopnseSnmpMessage == null)
                 return null;
@@ -539,12 +539,9 @@ namespace NetUtility.SNMPMessenger
         public static SnmpResponse GetResponseMessage(string agentIP, int agentPort, string community, int receiveTimeout, byte[] messageBytes, params string[] oid)
         {
             SnmpResponse response = null;
-            GetNextRequestPDU getNextRequestPdu = SnmpHelper.BuildGetNextPdu(oid);
-            SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getNextRequestPdu);
-
-            // The request built above is never sent; it only supplies a request ID, so unless the
-            // helper assigns IDs in a repeatable way the ID check below will reject replies to the
-            // bytes passed in.
+            // The request is read back from the bytes passed in, so the ID check below matches the
+            // reply to those bytes.
+            SnmpMessage snmpMessage = SnmpHelper.GetSnmpMessage(BERHelper.Decode(messageBytes) as Asn1Sequence);
             SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessageWeithByte(IPAddress.Parse(agentIP), agentPort, receiveTimeout, messageBytes);
             if (resopnseSnmpMessage == null)
                 return null;

@@ -302,11 +302,11 @@ namespace NetUtility.SNMPMessenger
         /// <returns>응답 결과 (SnmpResponse)</returns>
         public static SnmpResponse GetResponseMessage(string agentIP, int agentPort, string community, int receiveTimeout, byte[] messageBytes, params string[] oid)
         {
-            GetNextRequestPDU GetNextRequestPDU = SnmpHelper.BuildGetNextPdu(oid);
-            SnmpMessage requestMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, GetNextRequestPDU);
+            // The reply is matched against the request ID inside the caller's bytes.
+            SnmpMessage requestMessage = SnmpHelper.GetSnmpMessage(BERHelper.Decode(messageBytes) as Asn1Sequence);
             SnmpMessage responseMsg = SnmpHelper.GetResponseMessageWeithByte(IPAddress.Parse(agentIP), agentPort, receiveTimeout, messageBytes);
             if (responseMsg == null) return null;
-            return SnmpV2cManager.GetSnmpResponse(responseMsg, GetNextRequestPDU.RequestID);
+            return SnmpV2cManager.GetSnmpResponse(responseMsg, ((GetNextRequestPDU)requestMessage.PDU).RequestID);
         }
         /// <summary>
         /// SNMP v2c Manager에서 요청하는 SNMP Protocol Data Unit 입니다. 지정된 객체 다음의 트리에 있는 객체 값을 검색하는 요청합니다. 
@@ -388,7 +388,7 @@ namespace NetUtility.SNMPMessenger
                 SnmpResponse responseBulk = GetBulk(agentIP, agentPort, community, receiveTimeout, 0, 50, new string[] { nextOid });
                 // An agent error status or a Report PDU ends the walk. Results gathered in earlier
                 // rounds are kept.
-                if (responseBulk == null || responseBulk.ErrorStatus != SnmpHelper.NoError.LongValue || responseBulk.ResponseType != SnmpPDUType.GetResponse) break;
+                if (responseBulk == null || responseBulk.ErrorStatus != SnmpHelper.NoError.LongValue || responseBulk.ResponseType != SnmpResponseType.Response) break;
                 foreach (var item in responseBulk.VariableBindings)
                 {
                     // The last key seen becomes the start of the next GetBulk. This lets the next
