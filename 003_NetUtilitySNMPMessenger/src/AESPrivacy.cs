@@ -38,11 +38,13 @@ namespace NetUtility.SNMPMessenger
                 aes.KeySize = this.KeySize;
                 aes.Key = key;
                 aes.IV = initializationVector;
-                // CFB mode needs no padding for encryption, so the ciphertext length can be kept
-                // close to the data length.
+                // RFC 3826: CFB with a 128-bit feedback and no padding. The last block is padded
+                // with zeros for the transform and the ciphertext cut back to the data length.
                 aes.Mode = CipherMode.CFB;
+                aes.FeedbackSize = 128;
+                aes.Padding = PaddingMode.Zeros;
 
-                encryptedData = SymmetricTransform(data, aes.CreateEncryptor());
+                encryptedData = SymmetricTransform(data, aes.CreateEncryptor()).Take(data.Length).ToArray();
             }
 
             return encryptedData;
@@ -69,11 +71,12 @@ namespace NetUtility.SNMPMessenger
                 aes.Key = key;
                 aes.IV = initializationVector;
                 aes.Mode = CipherMode.CFB;
-                // On decryption, zero padding keeps the provider from rejecting the last partial
-                // block; trailing zero bytes can remain in the output.
+                aes.FeedbackSize = 128;
+                // The last partial block is filled with zeros for the transform, and the plaintext
+                // cut back to the data length.
                 aes.Padding = PaddingMode.Zeros;
 
-                decryptedData = SymmetricTransform(data, aes.CreateDecryptor());
+                decryptedData = SymmetricTransform(data.Concat(new byte[(16 - data.Length % 16) % 16]).ToArray(), aes.CreateDecryptor()).Take(data.Length).ToArray();
             }
 
             return decryptedData;
