@@ -48,6 +48,8 @@ for ns in agent printer; do
 done
 ip -n agent link set veth-agent up
 ip -n printer link set veth-printer up
+# Traps go to the limited broadcast address: inside agent it leaves by the veth pair.
+ip -n agent route add 255.255.255.255/32 dev veth-agent
 
 # slapd on 127.0.0.1 in agent, ldap and ldaps, with a certificate made here.
 openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost \
@@ -60,9 +62,11 @@ ip netns exec agent slapd -d 0 -f "$RUN/slapd.conf" -h "ldap://127.0.0.1/ ldaps:
 PIDS="$PIDS $!"
 export LDAPTLS_CACERT=$RUN/server.crt
 
-# snmpd on UDP 161 in printer.
+# snmpd on UDP 161 and snmptrapd on UDP 162 in printer.
 mkdir "$RUN/snmp"
 ip netns exec printer env SNMP_PERSISTENT_DIR="$RUN/snmp" MIBS= snmpd -f -Lo -C -c tests/snmp/snmpd.conf udp:161 > "$RUN/snmpd.log" 2>&1 &
+PIDS="$PIDS $!"
+ip netns exec printer env SNMP_PERSISTENT_DIR="$RUN/snmp" MIBS= snmptrapd -f -Lo -C -c tests/snmp/snmptrapd.conf udp:162 > "$RUN/snmptrapd.log" 2>&1 &
 PIDS="$PIDS $!"
 
 for i in $(seq 50); do

@@ -32,7 +32,7 @@ namespace NetUtility.SNMPMessenger
         /// </summary>
         public static void InvokeAsync<TArg>(this EventHandler<TArg> eventDelegate, object sender, TArg arg) where TArg : EventArgs
         {
-            new Action(() => InvokeSafe(eventDelegate, sender, arg)).BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(() => InvokeSafe(eventDelegate, sender, arg));
         }
     }
 }

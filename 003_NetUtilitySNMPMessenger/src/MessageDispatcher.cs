@@ -267,7 +267,9 @@ namespace NetUtility.SNMPMessenger
             // A single byte of 0 turns off the reporting of connection resets on this socket.
             byte[] iBytes = new byte[] { Convert.ToByte(false) };
             byte[] oBytes = new byte[4];
-            client.Client.IOControl((IOControlCode)SIO_UDP_CONNRESET, iBytes, oBytes);
+            // The option exists on Windows only; elsewhere a UDP receive is not reset this way.
+            if (OperatingSystem.IsWindows())
+                client.Client.IOControl((IOControlCode)SIO_UDP_CONNRESET, iBytes, oBytes);
         }
 
         /// <summary>

@@ -437,7 +437,9 @@ namespace NetUtility.SNMPMessenger
 			// The uint is widened to long before the enum cast. Casting 0x9800000C straight to the
 			// int-based IOControlCode would not compile as a constant and would run as a negative
 			// int.
-			client.Client.IOControl(((IOControlCode)(long)SIO_UDP_CONNRESET), newValue, oldValue);
+			// The option exists on Windows only.
+			if (OperatingSystem.IsWindows())
+				client.Client.IOControl(((IOControlCode)(long)SIO_UDP_CONNRESET), newValue, oldValue);
 		}
 		private static void GetUDPResult(byte[] messageBytes)
 		{

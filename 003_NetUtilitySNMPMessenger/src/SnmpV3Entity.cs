@@ -403,6 +403,9 @@ namespace NetUtility.SNMPMessenger
             }
             SnmpV3Message message = GetEmptyMessage();
             message.PDU.PlainText.Data = pdu;
+            // The answer is scoped to this engine and the request's context, as the requester checks.
+            message.PDU.PlainText.ContextEngineID = new Asn1OctetString(engineID);
+            message.PDU.PlainText.ContextName = new Asn1OctetString(contextName);
             message.GlobalData.ID = new Asn1Integer(dataID);
             message.GlobalData.MaxSize = new Asn1Integer(maxSize);
 
