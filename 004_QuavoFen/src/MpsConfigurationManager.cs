@@ -214,7 +214,7 @@ namespace QuavoFen{
         {
             var basePath = AppDomain.CurrentDomain.BaseDirectory;
             // Not created here; ReadMaxLogFile returns null when it is absent.
-            return basePath + Path.DirectorySeparatorChar + "logs";
+            return basePath + Path.DirectorySeparatorChar + "Logs";
         }
 
         public static string? ReadFileText(string path, string fileName)
@@ -229,10 +229,10 @@ namespace QuavoFen{
         {
             if (Directory.Exists(path))
             {
-                // The filter needs the full path to contain "logs" plus separator plus the prefix,
-                // so it only matches files directly inside a folder named logs.
+                // The filter needs the full path to contain "Logs" plus separator plus the prefix,
+                // so it only matches files directly inside a folder named Logs.
                 var fileNameContent = Directory.GetFiles(path)
-                                   .Where(f => f.Contains($"logs{Path.DirectorySeparatorChar}{startWithFileName}"))
+                                   .Where(f => f.Contains($"Logs{Path.DirectorySeparatorChar}{startWithFileName}"))
                                    .OrderByDescending(f => f)
                                    .OrderByDescending(f => f.Length)
                                    .Select(f => f)

@@ -493,7 +493,7 @@ namespace QuavoFen
                 {
 
                     PrinterRuleInfo ruleInfo = r.PrinterRuleInfo;
-                    if (ruleInfo.Protocol == PTL.UDA)
+                    if (ruleInfo.Protocol == RuleProtocol.P_XML)
                     {
                         try
                         {
@@ -528,19 +528,19 @@ namespace QuavoFen
                 monitoringData.PrinterRuleResults.ForEach(r =>
                 {
                     PrinterRuleInfo ruleInfo = r.PrinterRuleInfo;
-                    if (ruleInfo.Protocol == PTL.SNMP)
+                    if (ruleInfo.Protocol == RuleProtocol.P_SNMP)
                     {
                         // Only GET and WALK methods query SNMP; any other method leaves the result
                         // null, which later counts as no data.
                         var snmpData = ruleInfo.Method switch
                         {
-                            RuleInfoMethodEnum.GET => _snmpService.GetFromOids(monitoringData.IpAddress, new[] { ruleInfo.Oid }),
-                            RuleInfoMethodEnum.WALK => _snmpService.GetNextFromOids(monitoringData.IpAddress, new[] { ruleInfo.Oid }),
+                            RuleMethod.SNMP_GET => _snmpService.GetFromOids(monitoringData.IpAddress, new[] { ruleInfo.Oid }),
+                            RuleMethod.SNMP_GETNEXT => _snmpService.GetNextFromOids(monitoringData.IpAddress, new[] { ruleInfo.Oid }),
                             _ => null
                         };
                         r.Result = snmpData?.ToDictionary(rr => rr.Key, rr => rr.Value);
                     }
-                    else if (ruleInfo.Protocol == PTL.UDA)
+                    else if (ruleInfo.Protocol == RuleProtocol.P_XML)
                     {
                         // Protocol id 2710 uses its own XML service; model names containing "GX"
                         // are read over https, all others over http.

@@ -16,7 +16,7 @@ using Newtonsoft.Json.Serialization;
 
 namespace QuavoFen
 {
-    public class Network
+    namespace Network
     {
         public class NetworkManager
         {
@@ -102,7 +102,7 @@ namespace QuavoFen
                 }
             }
 
-            public async Task<string> doPost(string url, object objData)
+            public async Task<string> doPost(string url, object? objData = null)
             {
                 using (var client = new HttpClient())
                 {

@@ -370,6 +370,32 @@ public class MonitoringPrinterInfo
 }
 
 /// <summary>
+/// 통신방식 of a monitoring rule, as PrinterRuleInfo.Protocol lists them
+/// </summary>
+public enum enumProtocolType
+{
+    SNMP = 0,
+    WSD = 1,
+    Http = 2,
+    Https = 3
+}
+
+/// <summary>
+/// Request method of a monitoring rule, as PrinterRuleInfo.Method lists them
+/// </summary>
+public enum enumMethodType
+{
+    Get = 0,
+    Post = 1,
+    Walk = 2,
+    GetNext = 3,
+    Bulk = 4,
+    BulkWalk = 5,
+    Https = 6,
+    Xml = 7
+}
+
+/// <summary>
 /// 프린터 관리 룰
 /// </summary>
 public class PrinterMonitoringRule

@@ -187,7 +187,7 @@ namespace QuavoFen.Services
                         PrinterRuleInfo = new PrinterRuleInfo
                         {
                             RuleCd = item.Key,
-                            Protocol = (int)ProtocolType.snmp
+                            Protocol = RuleProtocol.P_SNMP
                         },
                         Result = result != null ? result.ToDictionary(rr => rr.Key, rr => ConvertHexToASCII(rr.Value)) : null
                     });
@@ -211,7 +211,7 @@ namespace QuavoFen.Services
                     PrinterRuleInfo = new PrinterRuleInfo
                     {
                         RuleCd = item.Key,
-                        Protocol = (int)ProtocolType.snmp
+                        Protocol = RuleProtocol.P_SNMP
                     },
                     Result = newResults.ToDictionary(rr => rr.Key, rr => rr.Value)
                 });
@@ -252,7 +252,7 @@ namespace QuavoFen.Services
                     PrinterRuleInfo = new PrinterRuleInfo
                     {
                         RuleCd = 100,
-                        Protocol = (int)ProtocolType.snmp
+                        Protocol = RuleProtocol.P_SNMP
                     },
                     Result = newResults != null ? newResults.ToDictionary(rr => rr.Key, rr => rr.Value) : null
                 };

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using System.Collections.Generic;
 
-using Network;
+using QuavoFen.Network;
 using QuavoFen.Models;
 using QuavoFen.Modules;
 
