@@ -1,7 +1,7 @@
 #!/bin/bash
 # The one build-and-test command: builds, installs what the tests need, makes the test
-# namespaces of PROJECT.md ("agent" 10.77.0.1, "printer" 10.77.0.2), starts slapd in agent and
-# snmpd in printer, runs the tests inside agent, then stops what it started and deletes the namespaces.
+# namespaces of PROJECT.md ("agent" 10.77.0.1, "printer" 10.77.0.2), starts slapd and the MPS
+# server stand-in in agent and snmpd and snmptrapd in printer, runs the tests inside agent, then stops what it started and deletes the namespaces.
 set -eu
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -69,9 +69,18 @@ PIDS="$PIDS $!"
 ip netns exec printer env SNMP_PERSISTENT_DIR="$RUN/snmp" MIBS= snmptrapd -f -Lo -C -c tests/snmp/snmptrapd.conf udp:162 > "$RUN/snmptrapd.log" 2>&1 &
 PIDS="$PIDS $!"
 
+# The MPS server stand-in on 127.0.0.1:5080 in agent, with its own copy of the shipped answers.
+cp -r stubs/MpsServer/data "$RUN/mps-data"
+ip netns exec agent dotnet stubs/MpsServer/bin/Debug/net10.0/MpsServer.dll 5080 "$RUN/mps-data" "$RUN/mps-record" > "$RUN/mps.log" 2>&1 &
+PIDS="$PIDS $!"
+export GALROTIX_MPS_MONITORING_URL=http://127.0.0.1:5080/api/v2/mpsmonitoring
+export GALROTIX_MPS_UPDATE_URL=http://127.0.0.1:5080/api/v2/mpsupdate
+export GALROTIX_MPS_DATA=$RUN/mps-data GALROTIX_MPS_RECORD=$RUN/mps-record
+
 for i in $(seq 50); do
     ip netns exec agent ldapsearch -x -H ldap://127.0.0.1 -b "" -s base >/dev/null 2>&1 &&
-        ip netns exec agent snmpget -v2c -c public -t 0.2 -r 0 10.77.0.2 1.3.6.1.2.1.1.5.0 >/dev/null 2>&1 && break
+        ip netns exec agent snmpget -v2c -c public -t 0.2 -r 0 10.77.0.2 1.3.6.1.2.1.1.5.0 >/dev/null 2>&1 &&
+        ip netns exec agent bash -c 'echo > /dev/tcp/127.0.0.1/5080' 2>/dev/null && break
     sleep 0.2
 done
 

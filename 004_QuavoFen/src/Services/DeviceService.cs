@@ -8,7 +8,10 @@ namespace QuavoFen.Services
 {
     public class DeviceService
     {
-        public const string BaseUrl = "https://mps-api.example/api/v2/mpsmonitoring";
+        /// <summary>
+        /// The setting GALROTIX_MPS_MONITORING_URL (an environment variable) points it elsewhere.
+        /// </summary>
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("GALROTIX_MPS_MONITORING_URL") ?? "https://mps-api.example/api/v2/mpsmonitoring";
         public const string LoginUrl = "/login";
         public const string FindPrinterUrl = "/getFindPrinterRule";
         public const string IBlockNotificationUrl = "/iBlockNotification";

@@ -14,8 +14,8 @@ namespace QuavoFen.Services
     /// </summary>
     public class UpdateService
     {
-        /// <summary>叩きに行くCollector base url</summary>
-        public const string BaseUrl = "https://api2.collector.example/api/v2/mpsupdate";
+        /// <summary>叩きに行くCollector base url (the setting GALROTIX_MPS_UPDATE_URL, an environment variable, points it elsewhere)</summary>
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("GALROTIX_MPS_UPDATE_URL") ?? "https://api2.collector.example/api/v2/mpsupdate";
         /// <summary>更新の情報を取るAPI</summary>
         public const string GetUpdateUrl = "/getAgentUpdateInfo2";
 
