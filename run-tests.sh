@@ -1,7 +1,7 @@
 #!/bin/bash
 # The one build-and-test command: builds, installs what the tests need, makes the test
 # namespaces of PROJECT.md ("agent" 10.77.0.1, "printer" 10.77.0.2), starts slapd and the MPS
-# server stand-in in agent and snmpd and snmptrapd in printer, runs the tests inside agent, then stops what it started and deletes the namespaces.
+# server stand-in in agent and snmpd, snmptrapd and the printer's web stand-in in printer, runs the tests inside agent, then stops what it started and deletes the namespaces.
 set -eu
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -51,10 +51,14 @@ ip -n printer link set veth-printer up
 # Traps go to the limited broadcast address: inside agent it leaves by the veth pair.
 ip -n agent route add 255.255.255.255/32 dev veth-agent
 
-# slapd on 127.0.0.1 in agent, ldap and ldaps, with a certificate made here.
+# One certificate made here for slapd (127.0.0.1) and the printer's web pages (10.77.0.2).
 openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost \
-    -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" \
+    -addext "subjectAltName=IP:127.0.0.1,IP:10.77.0.2,DNS:localhost" \
     -keyout "$RUN/server.key" -out "$RUN/server.crt" 2>/dev/null
+cat /etc/ssl/certs/ca-certificates.crt "$RUN/server.crt" > "$RUN/ca-bundle.crt"
+export SSL_CERT_FILE=$RUN/ca-bundle.crt
+
+# slapd on 127.0.0.1 in agent, ldap and ldaps.
 mkdir "$RUN/ldap"
 sed "s|@RUN@|$RUN|g" tests/ldap/slapd.conf > "$RUN/slapd.conf"
 slapadd -f "$RUN/slapd.conf" -l tests/ldap/directory.ldif
@@ -69,6 +73,14 @@ PIDS="$PIDS $!"
 ip netns exec printer env SNMP_PERSISTENT_DIR="$RUN/snmp" MIBS= snmptrapd -f -Lo -C -c tests/snmp/snmptrapd.conf udp:162 > "$RUN/snmptrapd.log" 2>&1 &
 PIDS="$PIDS $!"
 
+# The printer's web pages in printer, on TCP 80 and 443.
+ip netns exec printer env ASPNETCORE_Kestrel__Certificates__Default__Path="$RUN/server.crt" \
+    ASPNETCORE_Kestrel__Certificates__Default__KeyPath="$RUN/server.key" \
+    dotnet stubs/PrinterWeb/bin/Debug/net10.0/PrinterWeb.dll stubs/PrinterWeb/data "$RUN/printer-record" \
+    http://10.77.0.2:80 https://10.77.0.2:443 > "$RUN/printer-web.log" 2>&1 &
+PIDS="$PIDS $!"
+export GALROTIX_PRINTER_RECORD=$RUN/printer-record
+
 # The MPS server stand-in on 127.0.0.1:5080 in agent, with its own copy of the shipped answers.
 cp -r stubs/MpsServer/data "$RUN/mps-data"
 ip netns exec agent dotnet stubs/MpsServer/bin/Debug/net10.0/MpsServer.dll 5080 "$RUN/mps-data" "$RUN/mps-record" > "$RUN/mps.log" 2>&1 &
@@ -80,7 +92,7 @@ export GALROTIX_MPS_DATA=$RUN/mps-data GALROTIX_MPS_RECORD=$RUN/mps-record
 for i in $(seq 50); do
     ip netns exec agent ldapsearch -x -H ldap://127.0.0.1 -b "" -s base >/dev/null 2>&1 &&
         ip netns exec agent snmpget -v2c -c public -t 0.2 -r 0 10.77.0.2 1.3.6.1.2.1.1.5.0 >/dev/null 2>&1 &&
-        ip netns exec agent bash -c 'echo > /dev/tcp/127.0.0.1/5080' 2>/dev/null && break
+        ip netns exec agent bash -c 'echo > /dev/tcp/127.0.0.1/5080 && echo > /dev/tcp/10.77.0.2/443' 2>/dev/null && break
     sleep 0.2
 done
 

@@ -64,6 +64,9 @@ namespace QuavoFen
 
         public static string GetMACAddressFromARP(string ip)
         {
+            // Off Windows the kernel's ARP table (/proc/net/arp: address, type, flags, MAC, ...) answers.
+            if (!OperatingSystem.IsWindows())
+                return File.ReadLines("/proc/net/arp").Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).FirstOrDefault(f => f[0] == ip)?[3];
             var addr = IPAddress.Parse(ip);
             byte[] macAddr = new byte[6];
             uint macAddrLen = (uint)macAddr.Length;

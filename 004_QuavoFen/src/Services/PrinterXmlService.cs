@@ -28,7 +28,7 @@ namespace QuavoFen.Services
 
         public async Task<List<KeyValuePair<string, string>>> GetXmlValue(string url, string xmlPath, string xmlNamespaces, bool isAuth = false, int authType = 0, string userId = "", string password = "")
         {
-            string xmlString = await _networkManager.doGet(url, false, 0, "", "");
+            string xmlString = await _networkManager.doGet(url, isAuth, authType, userId, password);
             List<KeyValuePair<string, string>> list = GetXmlValuesPairs(xmlString, xmlPath, xmlNamespaces);
             return list;
         }
