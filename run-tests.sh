@@ -20,9 +20,11 @@ if [ -n "$need" ]; then
     rm -f /usr/sbin/policy-rc.d
 fi
 
-# Build; 005 and its update script are installed as the README says.
+# Build; 005, 006, 007 and the update script are installed as the README says.
 dotnet build GalrotixMps.slnx --disable-build-servers
-dotnet publish 005_ZenneRo/ZenneRo.csproj --disable-build-servers -o "$INSTALL_DIR"
+for part in 005_ZenneRo/ZenneRo 006_TelraVo/TelraVo 007_SelreLin/SelreLin; do
+    dotnet publish $part.csproj --disable-build-servers -o "$INSTALL_DIR"
+done
 install -D -m 755 005_ZenneRo/src/GalroTixCore.sh /srv/GalrotixAgent/updateShells/GalroTixCore.sh
 
 RUN=$(mktemp -d)

@@ -23,7 +23,8 @@ internal static class MpsStandIn
 
     /// <summary>
     /// Stores loginInfo.json as 001 writes it (password encrypted) and printerInfos.json in the
-    /// configuration folder of the program at baseDirectory, and forgets what the stand-in received.
+    /// configuration folder of the program at baseDirectory, with the built-in versions, and forgets
+    /// what the stand-in received.
     /// </summary>
     public static void Install(string baseDirectory, params PrinterInfo[] printers)
     {
@@ -36,6 +37,7 @@ internal static class MpsStandIn
         };
         File.WriteAllText(Path.Combine(conf, "loginInfo.json"), Newtonsoft.Json.JsonConvert.SerializeObject(login));
         File.WriteAllText(Path.Combine(conf, "printerInfos.json"), Newtonsoft.Json.JsonConvert.SerializeObject(printers));
+        File.Delete(Path.Combine(conf, "versions.json"));
         foreach (string file in Directory.GetFiles(Record))
             File.Delete(file);
     }

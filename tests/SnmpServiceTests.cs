@@ -76,7 +76,7 @@ public class SnmpServiceTests
             var printer = await new UsbDeviceHPPrinter().GetHpUsbPrinterInfo(found.Found);
 
             Assert.Same(printer, found.Printer);
-            Assert.Equal(("HP OfficeJet Test 8000", "TH123", "USB", true), (printer.ModelName, printer.SerialNumber, printer.IpAddress, printer.IsLocal));
+            Assert.Equal(("HP OfficeJet Test 8000", "TH123", "USB", true, "Connected"), (printer.ModelName, printer.SerialNumber, printer.IpAddress, printer.IsLocal, printer.Status));
             Assert.Equal("usb#vid_03f0&pid_0c17#TH123#{a5dcbf10}", printer.UsbPath);
         }
         finally

@@ -19,7 +19,17 @@ public class WorkerProgramTests
         string output = Path.Combine(RepoRoot(), part, "bin", "Debug", "net10.0");
         string log = Path.Combine(output, "Logs", $"{logName}{DateTime.Now:yyyyMMdd}-000.log");
         if (File.Exists(log)) File.Delete(log);
-        return (Process.Start(new ProcessStartInfo(Path.Combine(output, program)) { WorkingDirectory = output, RedirectStandardOutput = true }), log);
+        return (Launch(Path.Combine(output, program)), log);
+    }
+
+    /// <summary>
+    /// Starts a program in its own folder; its console output is read and dropped.
+    /// </summary>
+    internal static Process Launch(string path)
+    {
+        var process = Process.Start(new ProcessStartInfo(path) { WorkingDirectory = Path.GetDirectoryName(path), RedirectStandardOutput = true });
+        process.BeginOutputReadLine();
+        return process;
     }
 
     private static void Stop(Process process)
@@ -28,31 +38,53 @@ public class WorkerProgramTests
         Assert.True(process.WaitForExit(15000));
     }
 
+    /// <summary>
+    /// 006 as installed, with 005 beside it, and 007 from its build output run against the stand-in;
+    /// the update that 006 downloads at its first tick is applied by 005 through GalroTixCore.sh.
+    /// </summary>
     [Fact]
-    public void FirstTicksAfterTenMinutesReachTheStandIn()
+    public void FirstTicksAfterTenMinutesReachTheStandInAndTheUpdateIsApplied()
     {
-        string root = RepoRoot();
-        MpsStandIn.Install(Path.Combine(root, "007_SelreLin", "bin", "Debug", "net10.0"));
-        MpsStandIn.Install(Path.Combine(root, "006_TelraVo", "bin", "Debug", "net10.0"), MpsStandIn.Printer());
-        var (monitoring, monitoringLog) = Start("006_TelraVo", "TelraVo", "monitoring");
-        var (updator, updatorLog) = Start("007_SelreLin", "SelreLin", "updator");
-        try
+        string install = UpdateTests.InstallDir;
+        MpsStandIn.Install(Path.Combine(RepoRoot(), "007_SelreLin", "bin", "Debug", "net10.0"));
+        MpsStandIn.Install(install, MpsStandIn.Printer());
+        string served = Directory.CreateDirectory(Path.Combine(MpsStandIn.Data, "download")).FullName;
+        using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(served, "e2e-update.zip"), System.IO.Compression.ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("e2e-applied.txt").Open()))
+                writer.Write("applied by 005");
+        string monitoringLog = Path.Combine(install, "Logs", $"monitoring{DateTime.Now:yyyyMMdd}-000.log");
+        if (File.Exists(monitoringLog)) File.Delete(monitoringLog);
+
+        MpsStandIn.WithAnswer("getAgentUpdateInfo2", UpdateTests.UpdateAnswer(("GalroTixMpsSvcV3", "ZIP", "3.0.0.9", "e2e-update.zip")), () =>
         {
-            Thread.Sleep(TimeSpan.FromMinutes(9));
-            Assert.Empty(MpsStandIn.Received("sendMonitoringData"));
-            Assert.Single(MpsStandIn.WaitFor("sendMonitoringData", 1, 150));
-            MpsStandIn.WaitFor("getAgentUpdateInfo2", 2, 60);
-        }
-        finally
-        {
-            Stop(monitoring);
-            Stop(updator);
-        }
-        Assert.NotEmpty(MpsStandIn.Received("getCommands"));
-        Assert.Equal(2, MpsStandIn.Received("getMonitoringSettings").Count);
-        Assert.Contains("***** Now check and applying interval: 101", File.ReadAllText(monitoringLog));
-        Assert.Contains("CheckPerformInterval...", File.ReadAllText(updatorLog));
-        Assert.Equal(2, MpsStandIn.Received("getAgentUpdateInfo2").Count);
+            var core = Launch(install + "ZenneRo");
+            Launch(install + "TelraVo");
+            var (updator, updatorLog) = Start("007_SelreLin", "SelreLin", "updator");
+            try
+            {
+                Thread.Sleep(TimeSpan.FromMinutes(9));
+                Assert.Empty(MpsStandIn.Received("sendMonitoringData"));
+                Assert.Single(MpsStandIn.WaitFor("sendMonitoringData", 1, 150));
+                MpsStandIn.WaitFor("getAgentUpdateInfo2", 2, 60);
+                Assert.NotEmpty(MpsStandIn.Received("getCommands"));
+                Assert.Equal(2, MpsStandIn.Received("getMonitoringSettings").Count);
+                Assert.Contains("***** Now check and applying interval: 101", File.ReadAllText(monitoringLog));
+                Assert.Contains("CheckPerformInterval...", File.ReadAllText(updatorLog));
+
+                // 005 passes every three minutes.
+                for (var deadline = DateTime.Now.AddMinutes(4); !File.Exists(install + "e2e-applied.txt") && DateTime.Now < deadline;)
+                    Thread.Sleep(1000);
+                Assert.Equal("applied by 005", File.ReadAllText(install + "e2e-applied.txt"));
+                Assert.False(Directory.Exists(install + "download"));
+            }
+            finally
+            {
+                core.Kill();
+                UpdateTests.End("TelraVo");
+                UpdateTests.End("SelreLin");
+                File.Delete(install + "e2e-applied.txt");
+            }
+        });
     }
 
     [Theory]

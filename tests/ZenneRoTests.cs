@@ -48,6 +48,9 @@ public class ZenneRoTests
         }
         finally
         {
+            // GalroTixCore.sh started the installed TelraVo and SelreLin again.
+            UpdateTests.End("TelraVo");
+            UpdateTests.End("SelreLin");
             File.Delete(InstallDir + "applied-test.txt");
             Directory.Delete(InstallDir + "sub", true);
             File.Delete(recentLog);

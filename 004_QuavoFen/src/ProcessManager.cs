@@ -20,8 +20,8 @@ namespace QuavoFen
                 case "GalrotixMpsUpdateService":
                     procName = "SelreLin";
                     break;
-                case "ZenneRo":
-                    procName = "QuavoFenUpdateService";
+                case "QuavoFenUpdateService":
+                    procName = "ZenneRo";
                     break;
 
             }

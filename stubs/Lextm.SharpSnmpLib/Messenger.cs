@@ -11,8 +11,7 @@ namespace Lextm.SharpSnmpLib
 {
     public enum VersionCode
     {
-        V1 = 0,
-        V2 = 1
+        V1 = 0
     }
 
     public interface ISnmpData
@@ -87,23 +86,20 @@ namespace Lextm.SharpSnmpLib.Messaging
 {
     public enum WalkMode
     {
-        Default,
         WithinSubtree
     }
 
     public static class Messenger
     {
         /// <summary>
-        /// Adds every variable under the table OID to the list and returns their count. The walk
-        /// stays within the subtree in both modes.
+        /// Adds every variable under the table OID to the list (an SNMP v1 walk, the version the core
+        /// asks) and returns their count.
         /// </summary>
         public static int Walk(VersionCode version, IPEndPoint endpoint, OctetString community, ObjectIdentifier table,
             IList<Variable> list, int timeout, WalkMode mode)
         {
             string agent = endpoint.Address.ToString();
-            SnmpDictionary values = version == VersionCode.V1
-                ? SnmpV1Manager.Walk(agent, endpoint.Port, community.ToString(), timeout, table.ToString())
-                : SnmpV2cManager.Walk(agent, endpoint.Port, community.ToString(), timeout, table.ToString());
+            SnmpDictionary values = SnmpV1Manager.Walk(agent, endpoint.Port, community.ToString(), timeout, table.ToString());
             foreach (var value in values)
             {
                 ISnmpData data = value.Value.ValueType == SnmpValueType.OctetString

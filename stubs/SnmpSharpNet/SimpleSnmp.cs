@@ -11,8 +11,7 @@ namespace SnmpSharpNet
 {
     public enum SnmpVersion
     {
-        Ver1 = 0,
-        Ver2 = 1
+        Ver1 = 0
     }
 
     /// <summary>
@@ -38,10 +37,27 @@ namespace SnmpSharpNet
     {
         private readonly SnmpValueTypePair _value;
 
+        /// <summary>
+        /// BER tags of the value types, as Type gives them.
+        /// </summary>
+        internal static readonly Dictionary<SnmpValueType, byte> Tags = new Dictionary<SnmpValueType, byte>
+        {
+            { SnmpValueType.Integer, 0x02 }, { SnmpValueType.OctetString, 0x04 }, { SnmpValueType.Null, 0x05 },
+            { SnmpValueType.ObjectIdentifier, 0x06 }, { SnmpValueType.IpAddress, 0x40 }, { SnmpValueType.Counter32, 0x41 },
+            { SnmpValueType.Gauge32, 0x42 }, { SnmpValueType.TimeTicks, 0x43 }, { SnmpValueType.Opaque, 0x44 },
+            { SnmpValueType.Counter64, 0x46 }, { SnmpValueType.UInteger32, 0x47 }, { SnmpValueType.NoSuchObject, 0x80 },
+            { SnmpValueType.NoSuchInstanse, 0x81 }, { SnmpValueType.EndOfMibView, 0x82 },
+        };
+
         internal AsnType(SnmpValueTypePair value)
         {
             _value = value;
         }
+
+        /// <summary>
+        /// The value's BER tag.
+        /// </summary>
+        public byte Type => Tags[_value.ValueType];
 
         public override string ToString()
         {
@@ -54,7 +70,7 @@ namespace SnmpSharpNet
     }
 
     /// <summary>
-    /// Blocking get, get-next and walk requests to one agent.
+    /// Blocking get, get-next and walk requests to one agent (SNMP v1, the version the core asks).
     /// </summary>
     public class SimpleSnmp
     {
@@ -83,16 +99,12 @@ namespace SnmpSharpNet
         /// </summary>
         public Dictionary<Oid, AsnType> Get(SnmpVersion version, string[] oidList)
         {
-            return Request(() => version == SnmpVersion.Ver1
-                ? SnmpV1Manager.Get(_peerName, _peerPort, _community, _timeout, oidList)
-                : SnmpV2cManager.Get(_peerName, _peerPort, _community, _timeout, oidList));
+            return Request(() => SnmpV1Manager.Get(_peerName, _peerPort, _community, _timeout, oidList));
         }
 
         public Dictionary<Oid, AsnType> GetNext(SnmpVersion version, string[] oidList)
         {
-            return Request(() => version == SnmpVersion.Ver1
-                ? SnmpV1Manager.GetNext(_peerName, _peerPort, _community, _timeout, oidList)
-                : SnmpV2cManager.GetNext(_peerName, _peerPort, _community, _timeout, oidList));
+            return Request(() => SnmpV1Manager.GetNext(_peerName, _peerPort, _community, _timeout, oidList));
         }
 
         /// <summary>
@@ -102,9 +114,7 @@ namespace SnmpSharpNet
         {
             try
             {
-                SnmpDictionary values = version == SnmpVersion.Ver1
-                    ? SnmpV1Manager.Walk(_peerName, _peerPort, _community, _timeout, rootOid)
-                    : SnmpV2cManager.Walk(_peerName, _peerPort, _community, _timeout, rootOid);
+                SnmpDictionary values = SnmpV1Manager.Walk(_peerName, _peerPort, _community, _timeout, rootOid);
                 return values.Count == 0 ? null : ToDictionary(values);
             }
             catch (Exception)

@@ -241,7 +241,8 @@ namespace QuavoFen.Modules
                                 SerialNumber = serialPairs[0].Value,
                                 IpAddress = "USB",
                                 VendorName = "Hewlett-Packard",
-                                UsbPath = device.DeviceId
+                                UsbPath = device.DeviceId,
+                                Status = "Connected"
                             };
                         }
                     }

@@ -137,7 +137,7 @@ namespace QuavoFen.Services
             IList<Variable> result = new List<Variable>();
 
             IPEndPoint ep = new IPEndPoint(IPAddress.Parse(ipAddress), SnmpPeerPort);
-            Messenger.Walk(VersionCode.V1, ep, new OctetString("public"),
+            Messenger.Walk(VersionCode.V1, ep, new Lextm.SharpSnmpLib.OctetString("public"),
                 oid, result, 600000, mode);
 
             if (result == null)
