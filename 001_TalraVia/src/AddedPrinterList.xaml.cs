@@ -306,6 +306,19 @@ namespace TalraVia
             }
         }
 
+        private void addedPrinterListView_MouseDoubleClick(object sender, RoutedEventArgs e)
+        {
+            // A double-clicked printer's usage opens in its own window. The list raises the event
+            // too (the handler added in the constructor); only the item's opens the window.
+            if (sender is ListViewItem { DataContext: PrinterInfo printerInfo })
+            {
+                printerInfo.DeviceSerial = this.serialTextBox.Text;
+                var monitoringSyncView = new MonitoringSyncView(_logger, printerInfo);
+                monitoringSyncView.Owner = this;
+                monitoringSyncView.ShowDialog();
+            }
+        }
+
         private void MibButton_OnClick(object sender, RoutedEventArgs e)
         {
             PrinterInfo printerInfo = null;

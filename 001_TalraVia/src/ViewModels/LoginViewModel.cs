@@ -84,7 +84,7 @@ namespace TalraVia.ViewModels
             var versionList = MpsConfigurationManager.GetCurrentVersionInfos();
             // Falls back to the built-in constant when no saved entry for this agent exists, so
             // the comparison always has a left-hand version.
-            _pcAgentVersion = versionList?.FirstOrDefault(pca => "GalroTixAgent".Equals(pca.AppName))?.Version;
+            _pcAgentVersion = versionList?.FirstOrDefault(pca => "GalroTixAgentV3".Equals(pca.AppName))?.Version;
             if (_pcAgentVersion == null)
             {
                 _pcAgentVersion = MpsAppsConstants.latestVersion;
