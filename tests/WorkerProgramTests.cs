@@ -59,7 +59,7 @@ public class WorkerProgramTests
         {
             var core = Launch(install + "ZenneRo");
             Launch(install + "TelraVo");
-            var (updator, updatorLog) = Start("007_SelreLin", "SelreLin", "updator");
+            var (_, updatorLog) = Start("007_SelreLin", "SelreLin", "updator");
             try
             {
                 Thread.Sleep(TimeSpan.FromMinutes(9));
