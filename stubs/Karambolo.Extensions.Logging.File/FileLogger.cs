@@ -98,9 +98,10 @@ namespace Karambolo.Extensions.Logging.File
                 {
                     entry.AppendLine(exception.ToString());
                 }
+                string text = entry.ToString();
                 foreach (var file in _provider._files)
                 {
-                    file.Write(entry.ToString());
+                    file.Write(text);
                 }
             }
         }
