@@ -68,7 +68,11 @@ public class WorkerProgramTests
                 MpsStandIn.WaitFor("getAgentUpdateInfo2", 2, 60);
                 Assert.NotEmpty(MpsStandIn.Received("getCommands"));
                 Assert.Equal(2, MpsStandIn.Received("getMonitoringSettings").Count);
-                Assert.Contains("***** Now check and applying interval: 101", File.ReadAllText(monitoringLog));
+                // The stand-in records the body before it answers: the pass logs its end after that.
+                string monitoring = "";
+                for (var deadline = DateTime.Now.AddSeconds(30); !monitoring.Contains("MonitoringTimer...") && DateTime.Now < deadline; Thread.Sleep(200))
+                    monitoring = File.ReadAllText(monitoringLog);
+                Assert.Contains("***** Now check and applying interval: 101", monitoring);
                 Assert.Contains("CheckPerformInterval...", File.ReadAllText(updatorLog));
 
                 // 005 passes every three minutes.
