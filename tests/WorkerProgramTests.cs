@@ -32,6 +32,17 @@ public class WorkerProgramTests
         return process;
     }
 
+    /// <summary>
+    /// Reads the log until it holds the text or 30 seconds have passed, and gives what it read last.
+    /// </summary>
+    private static string WaitForLog(string log, string text)
+    {
+        string read = "";
+        for (var deadline = DateTime.Now.AddSeconds(30); !read.Contains(text) && DateTime.Now < deadline; Thread.Sleep(200))
+            read = File.Exists(log) ? File.ReadAllText(log) : "";
+        return read;
+    }
+
     private static void Stop(Process process)
     {
         Process.Start("kill", $"-TERM {process.Id}").WaitForExit();
@@ -69,10 +80,7 @@ public class WorkerProgramTests
                 Assert.NotEmpty(MpsStandIn.Received("getCommands"));
                 Assert.Equal(2, MpsStandIn.Received("getMonitoringSettings").Count);
                 // The stand-in records the body before it answers: the pass logs its end after that.
-                string monitoring = "";
-                for (var deadline = DateTime.Now.AddSeconds(30); !monitoring.Contains("MonitoringTimer...") && DateTime.Now < deadline; Thread.Sleep(200))
-                    monitoring = File.ReadAllText(monitoringLog);
-                Assert.Contains("***** Now check and applying interval: 101", monitoring);
+                Assert.Contains("***** Now check and applying interval: 101", WaitForLog(monitoringLog, "MonitoringTimer..."));
                 Assert.Contains("CheckPerformInterval...", File.ReadAllText(updatorLog));
 
                 // 005 passes every three minutes.
@@ -97,9 +105,7 @@ public class WorkerProgramTests
     public void StartsWritesItsLogAndStopsCleanly(string part, string program, string logName, string startLine)
     {
         var (process, log) = Start(part, program, logName);
-        string text = "";
-        for (var deadline = DateTime.Now.AddSeconds(30); !text.Contains("Application started") && DateTime.Now < deadline; Thread.Sleep(200))
-            text = File.Exists(log) ? File.ReadAllText(log) : "";
+        string text = WaitForLog(log, "Application started");
 
         Stop(process);
         Assert.Equal(0, process.ExitCode);
