@@ -142,6 +142,7 @@ public class CommandTests
 
         Assert.Equal("{\"level\":3}", (string)results[2]["resultData"]);
         Assert.Equal(0, (int)results[3]["result"]);
+        Assert.Single(MpsStandIn.Received("setCommandResult"), r => (int)r["cmdId"] == 3);
         Assert.False(File.Exists(outside));
         Assert.Equal(0, (int)results[4]["result"]);
         Assert.Contains("GetConfigFilePath", (string)results[4]["resultData"]);

@@ -21,9 +21,15 @@ public class MonitoringTests
     public void FailedLoginIsReportedAsError()
     {
         MpsStandIn.Install(MpsStandIn.Printer());
-        MpsStandIn.WithAnswer("login", "null", () => new MpsMonitoringManager(NullLogger.Instance).MpsMonitoringServiceEvent());
+        // The error report's own failure (an answer that is not JSON) is only logged.
+        MpsStandIn.WithAnswer("login", "null", () => MpsStandIn.WithAnswer("sendMpsErrorData", "not json", () =>
+        {
+            new MpsMonitoringManager(NullLogger.Instance).MpsMonitoringServiceEvent();
+            MpsStandIn.WaitFor("sendMpsErrorData");
+            Thread.Sleep(500);
+        }));
 
-        var error = Assert.Single(MpsStandIn.WaitFor("sendMpsErrorData"));
+        var error = Assert.Single(MpsStandIn.Received("sendMpsErrorData"));
         Assert.Contains("Login failed", (string)error["exceptionMessage"]);
         Assert.Empty(MpsStandIn.Received("sendMonitoringData"));
     }

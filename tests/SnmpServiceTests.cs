@@ -69,6 +69,8 @@ public class SnmpServiceTests
                 "<prdcfgdyn2:ProductConfigDyn xmlns:prdcfgdyn2=\"http://www.hp.com/schemas/imaging/con/ledm/productconfigdyn/2009/03/16\" " +
                 "xmlns:prdcfgdyn=\"http://www.hp.com/schemas/imaging/con/ledm/productconfigdyn/2007/11/05\" " +
                 "xmlns:dd=\"http://www.hp.com/schemas/imaging/con/dictionaries/1.0/\">\n" +
+                // A page of several reads, with empty reads between them.
+                "  <!-- " + new string('x', 1500) + " -->\n" +
                 "  <prdcfgdyn:ProductInformation>\n    <dd:MakeAndModel>HP OfficeJet Test 8000</dd:MakeAndModel>\n" +
                 "    <dd:SerialNumber>TH123</dd:SerialNumber>\n  </prdcfgdyn:ProductInformation>\n</prdcfgdyn2:ProductConfigDyn>\n");
 

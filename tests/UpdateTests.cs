@@ -48,7 +48,7 @@ public class UpdateTests
         try
         {
             MpsStandIn.WithAnswer("getAgentUpdateInfo2", UpdateAnswer(("GalroTixAgentV3", "ZIP", "3.0.0.5", "agent-update.zip"),
-                ("GalroTixCoreSvcV3", "COU", "3.0.0.5", "core-update.txt"), ("GalroTixMpsSvcV3", "SVC", "3.0.0.2", "same-version.txt")),
+                ("GalroTixCoreSvcV3", "COU", "3.0.0.10", "core-update.txt"), ("GalroTixMpsSvcV3", "SVC", "3.0.0.2", "same-version.txt")),
                 () => new UpdateManager("GalroTixMpsSvc", NullLogger.Instance).OnScheduledTimedEvent());
 
             var asked = Assert.Single(MpsStandIn.Received("getAgentUpdateInfo2")).AsArray();
@@ -61,7 +61,7 @@ public class UpdateTests
             // The core is replaced between stopping and starting ZenneRo, which starts from the install folder.
             Assert.Single(Running("ZenneRo"));
             var versions = MpsConfigurationManager.GetCurrentVersionInfos().ToDictionary(v => v.AppName, v => v.Version);
-            Assert.Equal(("3.0.0.5", "3.0.0.5", "3.0.0.2"), (versions["GalroTixAgentV3"], versions["GalroTixCoreSvcV3"], versions["GalroTixMpsSvcV3"]));
+            Assert.Equal(("3.0.0.5", "3.0.0.10", "3.0.0.2"), (versions["GalroTixAgentV3"], versions["GalroTixCoreSvcV3"], versions["GalroTixMpsSvcV3"]));
         }
         finally
         {

@@ -319,10 +319,8 @@ namespace QuavoFen
                     break;
 
                 case CMD_SET_CONFIG:
-                    // SetConfigurationInfo already reports its own result, so this command sends
-                    // two results, the second always OK.
+                    // SetConfigurationInfo reports its own result.
                     await SetConfigurationInfo(commandResponse);
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
                     break;
 
                 case CMD_GET_APP_LOG:

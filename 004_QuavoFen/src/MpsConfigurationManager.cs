@@ -249,13 +249,15 @@ namespace QuavoFen{
                         byte[] ReadBuffer = new byte[1024];
 
                         UTF8Encoding enc = new UTF8Encoding(true);
+                        // One decoder for the whole file keeps a multi-byte character that a
+                        // 1024-byte chunk boundary splits.
+                        Decoder decoder = enc.GetDecoder();
+                        char[] chars = new char[enc.GetMaxCharCount(ReadBuffer.Length)];
 
                         int bytesRead;
                         while ((bytesRead = fs.Read(ReadBuffer, 0, ReadBuffer.Length)) > 0)
                         {
-                            // Decoding each 1024-byte chunk separately can split a multi-byte
-                            // UTF-8 character at a chunk boundary.
-                            contents += enc.GetString(ReadBuffer, 0, bytesRead);
+                            contents += new string(chars, 0, decoder.GetChars(ReadBuffer, 0, bytesRead, chars, 0));
                         }
 
                     }

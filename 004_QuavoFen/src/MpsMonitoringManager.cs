@@ -77,6 +77,10 @@ namespace QuavoFen
         public string MpsMonitoringServiceSync(List<PrinterInfo> printerInfos) {
             _logger.LogInformation("MpsMonitoringServiceSync:Start...");
             _loginInfo = MpsConfigurationManager.GetLoginInfo();
+            if (_loginInfo == null)
+            {
+                return "";
+            }
 
             var monitoringPrinters = GetPrinters(printerInfos);
             lock (monitoringPrinters)
@@ -196,6 +200,11 @@ namespace QuavoFen
                     // this pass may still see the previous settings.
                     MpsGetMonitoringSettings();
 					var monitoringPrinters = GetPrinters(printerInfos);
+					// A rescan below may rebuild the shared list (SendRegList), so the pass walks a copy.
+					lock (monitoringPrinters)
+					{
+						monitoringPrinters = monitoringPrinters.ToList();
+					}
 					foreach (var monitoringPrinter in monitoringPrinters)
 					{
 						if (monitoringPrinter.PtlId == null)
@@ -293,11 +302,18 @@ namespace QuavoFen
             mpsdata.DeviceSerial = _loginInfo.DeviceSerial;
             mpsdata.ExceptionMessage = exMessage;
             mpsdata.StackTrace = exStackTrace;
-            var result = await _deviceService.SendMonitoringErrorToServer(mpsdata);
+            try
+            {
+                var result = await _deviceService.SendMonitoringErrorToServer(mpsdata);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Error sending monitoring error: " + ex.Message);
+            }
         }
         private int SendOfflineStatusToServer(PrinterMonitoringDataRequest mr) {
             var ret = 0;
-            var _ping = new Ping();
+            using var _ping = new Ping();
             var result = _ping.Send(mr.IpAddress);
             if (result.Status != IPStatus.Success)
             {
@@ -514,7 +530,7 @@ namespace QuavoFen
                         catch (Exception ex)
                         {
                             _logger.LogError("Error getting rule monitoring data for local: " + ex.Message);
-                            _logger.LogError("xml for local: " + usbXmls[ruleInfo.BaseUrl]);
+                            _logger.LogError("xml for local: " + usbXmls.GetValueOrDefault(ruleInfo.BaseUrl));
                         }
                     }
                 };

@@ -80,23 +80,34 @@ namespace QuavoFen
                     this.SetDefaultHeader(client);
 
                     var content = new StringContent(jsonPostData, Encoding.UTF8, "application/json");
-                    using (var response = client.PostAsync(url, content).Result)
+                    try
                     {
-                        try
+                        using (var response = client.PostAsync(url, content).Result)
                         {
-                            response.EnsureSuccessStatusCode();
-                            var responseBody = response.Content.ReadAsStringAsync().Result;
-                            if (successDelegate != null)
+                            try
                             {
-                                successDelegate(responseBody);
+                                response.EnsureSuccessStatusCode();
+                                var responseBody = response.Content.ReadAsStringAsync().Result;
+                                if (successDelegate != null)
+                                {
+                                    successDelegate(responseBody);
+                                }
+                            }
+                            catch (HttpRequestException ex)
+                            {
+                                if (failDelegate != null)
+                                {
+                                    failDelegate(response.StatusCode.ToString(), ex.Message);
+                                }
                             }
                         }
-                        catch (HttpRequestException ex)
+                    }
+                    catch (AggregateException ex)
+                    {
+                        // The request got no response (e.g. the host is unreachable).
+                        if (failDelegate != null)
                         {
-                            if (failDelegate != null)
-                            {
-                                failDelegate(response.StatusCode.ToString(), ex.Message);
-                            }
+                            failDelegate(string.Empty, ex.InnerException?.Message ?? ex.Message);
                         }
                     }
                 }
@@ -164,23 +175,34 @@ namespace QuavoFen
                     this.ValidateSSLCallback();
                     this.SetDefaultHeader(client);
 
-                    using (var response = client.GetAsync(url).Result)
+                    try
                     {
-                        try
+                        using (var response = client.GetAsync(url).Result)
                         {
-                            response.EnsureSuccessStatusCode();
-                            var responseBody = response.Content.ReadAsStringAsync().Result;
-                            if (successDelegate != null)
+                            try
                             {
-                                successDelegate(responseBody);
+                                response.EnsureSuccessStatusCode();
+                                var responseBody = response.Content.ReadAsStringAsync().Result;
+                                if (successDelegate != null)
+                                {
+                                    successDelegate(responseBody);
+                                }
+                            }
+                            catch (HttpRequestException ex)
+                            {
+                                if (failDelegate != null)
+                                {
+                                    failDelegate(response.StatusCode.ToString(), ex.Message);
+                                }
                             }
                         }
-                        catch (HttpRequestException ex)
+                    }
+                    catch (AggregateException ex)
+                    {
+                        // The request got no response (e.g. the host is unreachable).
+                        if (failDelegate != null)
                         {
-                            if (failDelegate != null)
-                            {
-                                failDelegate(response.StatusCode.ToString(), ex.Message);
-                            }
+                            failDelegate(string.Empty, ex.InnerException?.Message ?? ex.Message);
                         }
                     }
                 }
@@ -197,7 +219,7 @@ namespace QuavoFen
                     SetDefaultHeader(client);
                     
                     client.BaseAddress = new Uri(uri.Scheme + "://" + uri.Authority);
-                    using (var response = await client.GetAsync(uri.AbsolutePath).ConfigureAwait(false))
+                    using (var response = await client.GetAsync(uri.PathAndQuery).ConfigureAwait(false))
                     {
                         try
                         {
@@ -254,23 +276,34 @@ namespace QuavoFen
                     this.SetDefaultHeader(client);
 
                     var content = new StringContent(jsonPostData, Encoding.UTF8, "application/json");
-                    using (var response = client.PostAsync(url, content).Result)
+                    try
                     {
-                        try
+                        using (var response = client.PutAsync(url, content).Result)
                         {
-                            response.EnsureSuccessStatusCode();
-                            string responseBody = response.Content.ReadAsStringAsync().Result;
-                            if (successDelegate != null)
+                            try
                             {
-                                successDelegate(responseBody);
+                                response.EnsureSuccessStatusCode();
+                                string responseBody = response.Content.ReadAsStringAsync().Result;
+                                if (successDelegate != null)
+                                {
+                                    successDelegate(responseBody);
+                                }
+                            }
+                            catch (HttpRequestException ex)
+                            {
+                                if (failDelegate != null)
+                                {
+                                    failDelegate(response.StatusCode.ToString(), ex.Message);
+                                }
                             }
                         }
-                        catch (HttpRequestException ex)
+                    }
+                    catch (AggregateException ex)
+                    {
+                        // The request got no response (e.g. the host is unreachable).
+                        if (failDelegate != null)
                         {
-                            if (failDelegate != null)
-                            {
-                                failDelegate(response.StatusCode.ToString(), ex.Message);
-                            }
+                            failDelegate(string.Empty, ex.InnerException?.Message ?? ex.Message);
                         }
                     }
                 }
@@ -294,12 +327,13 @@ namespace QuavoFen
 
             public async Task HttpGetLargeFile(string url, string copyToPath)
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 ValidateSSLCallback();
                 SetDefaultHeader(client);
 
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url);
-                using(var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).Result.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
+                using HttpResponseMessage message = client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).Result;
+                using(var response = await message.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 {
                     using (Stream streamToWriteTo = File.Open(copyToPath, FileMode.Create))
                     {

@@ -76,7 +76,7 @@ namespace QuavoFen
             foreach (var serverVer in updateVersionInfos)
             {
                 var curVer = _currentVersions.FirstOrDefault(cur => cur.AppName == serverVer.AppName);
-                if (null == curVer || string.Compare(curVer.Version, serverVer.Version, StringComparison.Ordinal) < 0)
+                if (null == curVer || new Version(curVer.Version) < new Version(serverVer.Version))
                 {
                     try
                     {
@@ -114,8 +114,14 @@ namespace QuavoFen
             else if("COU".Equals(updateInfo.AppType))
             {
                 ProcessManager.StopService("QuavoFenUpdateService");
-                File.Move(copyToFile, execFilePath, true);
-                ProcessManager.StartService("QuavoFenUpdateService");
+                try
+                {
+                    File.Move(copyToFile, execFilePath, true);
+                }
+                finally
+                {
+                    ProcessManager.StartService("QuavoFenUpdateService");
+                }
             }
 
             _logger.LogInformation($"DownloadUrl: {updateInfo.DownloadUrl}, CopyToFile: {copyToFile}");

@@ -2,7 +2,8 @@
 // printers are folders: each folder under the one named by the setting GALROTIX_USB_DEVICES is a
 // device whose id is the folder's name, and it answers a raw HTTP request written to it
 // ("GET /DevMgmt/... HTTP/1.1") with the file of that path inside the folder, as a chunked HTTP
-// response.
+// response read 512 bytes at a time, with an empty read before each part as from a printer still
+// filling its buffer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,7 @@ namespace Usb.Net
         private const int ReadSize = 512;
         private readonly string _folder;
         private byte[] _pending = new byte[0];
+        private bool _empty;
 
         public UsbDevice(string folder)
         {
@@ -57,7 +59,8 @@ namespace Usb.Net
 
         public Task<TransferResult> ReadAsync(CancellationToken cancellationToken = default)
         {
-            byte[] chunk = _pending.Take(ReadSize).ToArray();
+            _empty = !_empty;
+            byte[] chunk = _empty ? new byte[0] : _pending.Take(ReadSize).ToArray();
             _pending = _pending.Skip(chunk.Length).ToArray();
             return Task.FromResult(new TransferResult(chunk, (uint)chunk.Length));
         }

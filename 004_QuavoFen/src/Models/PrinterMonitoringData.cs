@@ -270,13 +270,13 @@ public class MonitoringPrinterInfo
     /// <summary>
     /// ssid 사용 유무
     /// </summary>
-    [JsonProperty("")]   
+    [JsonProperty("isLocal")]   
     public bool IsLocal { get; set; }
     
     /// <summary>
     /// 연결타입
     /// </summary>
-    [JsonProperty("")]   
+    [JsonProperty("connectedType")]   
     public int ConnectedType { get; set; }
     
     /// <summary>

@@ -276,7 +276,8 @@ namespace QuavoFen.Modules
         /// </summary>
         public async Task<string> doGetXml(IDevice device, string url)
         {
-            // Starts at 1, so the loop ends after the third empty read.
+            // Starts at 1 and again after each read with data, so the loop ends after the third empty
+            // read in a row.
             int nRetry = 1;
             List<byte> readBytesList = new List<byte>();
             string response = null;
@@ -312,6 +313,7 @@ namespace QuavoFen.Modules
                                 }
                                 else
                                 {
+                                    nRetry = 1;
                                     foreach (byte b in result.Data.ToArray())
                                     {
                                         // Zero bytes are dropped before the data is decoded.

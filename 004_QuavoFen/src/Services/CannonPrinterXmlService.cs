@@ -23,7 +23,7 @@ namespace QuavoFen.Services
             // xml에 "http-equiv=\"refresh\"" 가 포함되어 있으면 해당 url로 다시 요청
             if (xml.Contains("http-equiv=\"refresh\""))
             {
-                string meta = xml.Substring(xml.LastIndexOf("url=") + 4).Split('"')[0];
+                string meta = xml.Substring(xml.LastIndexOf("url=", StringComparison.OrdinalIgnoreCase) + 4).Split('"', '\'')[0];
                 isSSL = true;
                 xml = await _networkManager.doGet(meta);
             }
@@ -32,7 +32,7 @@ namespace QuavoFen.Services
             {
                 //Login 
                 string loginXml = "";
-                string loginUrl = $"{((isSSL) ? "https://" : "http://")}{uri.Host}{"/rui/logon_manager.html"}";
+                string loginUrl = $"{((isSSL) ? "https://" : "http://")}{uri.Authority}{"/rui/logon_manager.html"}";
                 List<Cookie> respCookies = new List<Cookie>();
 
                 try
@@ -47,7 +47,7 @@ namespace QuavoFen.Services
 
                 if (loginXml.Contains("SBID"))
                 {
-                    string sbid = loginXml.Substring(loginXml.IndexOf("value=") + 7).Split('"')[0];
+                    string sbid = loginXml.Substring(loginXml.IndexOf("value=", loginXml.IndexOf("SBID")) + 7).Split('"')[0];
                     CookieContainer cookies = new CookieContainer();
                     respCookies.ForEach(c =>
                     {

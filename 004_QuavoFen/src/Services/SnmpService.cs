@@ -189,7 +189,7 @@ namespace QuavoFen.Services
                             RuleCd = item.Key,
                             Protocol = RuleProtocol.P_SNMP
                         },
-                        Result = result != null ? result.ToDictionary(rr => rr.Key, rr => ConvertHexToASCII(rr.Value)) : null
+                        Result = result != null ? result.ToDictionary(rr => rr.Key, rr => rr.Value) : null
                     });
                 }
             }
@@ -323,7 +323,7 @@ namespace QuavoFen.Services
                 return DecodeUTF8(hexString);
             }
 
-            bool flag = hss[0].Equals("FD") || hss[1].Equals("E8");
+            bool flag = hss[0].Equals("FD") && hss[1].Equals("E8");
             if (!flag)
             {
                 return DecodeUTF8(hexString);
