@@ -69,12 +69,11 @@ namespace TalraVia
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             GetLocalIPs();
-            // Needs at least one local address. With none, SelectedItem is null and the split
-            // below throws.
+            // With no local address nothing is selected and the box is not prefilled.
             localIPCombo.SelectedIndex = 0;
 
             // Prefills the single-address box with the local subnet and host .1.
-            string[] ips = localIPCombo.SelectedItem.ToString().Split('.');
+            string[] ips = (localIPCombo.SelectedItem?.ToString() ?? "").Split('.');
             if (ips.Length == 4)
             {
                 ipAddressTextBox.FirstBox.Text = ips[0];
@@ -117,7 +116,9 @@ namespace TalraVia
             if (!_doWorkHandlerAdded)
             {
                 _doWorkHandlerAdded = true;
-                _bgWorker.DoWork += new DoWorkEventHandler(async (object s, DoWorkEventArgs evt) =>
+                // The handler runs to the end on the worker thread, so IsBusy and cancellation
+                // cover the whole scan.
+                _bgWorker.DoWork += new DoWorkEventHandler((object s, DoWorkEventArgs evt) =>
                 {
                     for (int i = 1; i < 255; i++)
                     {
@@ -135,7 +136,7 @@ namespace TalraVia
                         var reply = myPing.Send(ipAddress, 80);
                         if (reply.Status == IPStatus.Success)
                         {
-                            var addPrinter = await AddSearchedPrinterToListView(ipAddress);
+                            var addPrinter = AddSearchedPrinterToListView(ipAddress).GetAwaiter().GetResult();
                         }
 
                     }
@@ -203,14 +204,18 @@ namespace TalraVia
             String serialNumber = snmp.GetSerialNumber(ipAddress, printerRule.SerialOID.ToArray());
             String macAddress = PrinterUtils.GetMACAddressFromARP(ipAddress);
             // An entry is identified by serial and IP together. The same serial at another IP is
-            // listed as a separate printer.
-            if (searchedPrinters.Where(sp => sp.SerialNumber == serialNumber && sp.IpAddress == ipAddress).Count() == 0)
+            // listed as a separate printer. The list is only read and changed on the UI thread,
+            // which also clears and refreshes it.
+            return this.Dispatcher.Invoke(() =>
             {
-                searchedPrinters.Add(new PrinterInfo { VendorName = ventorName, ModelName = modelName, SerialNumber = serialNumber, IpAddress = ipAddress, MacAddress = macAddress, Status = "Connected" });
-                return true;
-            }
+                if (searchedPrinters.Where(sp => sp.SerialNumber == serialNumber && sp.IpAddress == ipAddress).Count() == 0)
+                {
+                    searchedPrinters.Add(new PrinterInfo { VendorName = ventorName, ModelName = modelName, SerialNumber = serialNumber, IpAddress = ipAddress, MacAddress = macAddress, Status = "Connected" });
+                    return true;
+                }
 
-            return false;
+                return false;
+            });
         }
 
         /// <summary>
@@ -219,7 +224,7 @@ namespace TalraVia
         /// </summary>
         public async Task<PrinterInfo> GetPrinterInfo(string ipAddress)
         {
-            Ping myPing = new Ping();
+            using Ping myPing = new Ping();
             if (myPing.Send(ipAddress, 80).Status != IPStatus.Success) return null;
             string printerSysDesc = snmp.GetSysDesc(ipAddress);
             String vendorName = snmp.GetVendorName(ipAddress);

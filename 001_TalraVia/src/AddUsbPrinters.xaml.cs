@@ -91,17 +91,23 @@ namespace TalraVia
         {
             if(usbPrinterListView.Items.Count > 0)
             {
-                // If AddPrinter throws, the cursor is never reset and the window stays open.
+                // If AddPrinter throws, the window stays open.
                 Mouse.OverrideCursor = Cursors.Wait;
-                // Registration uses whatever the list currently shows, at most the one printer
-                // from the last search.
-                List<PrinterInfo> printerInfos = usbPrinterListView.Items.Cast<PrinterInfo>().ToList();
-                List<PrinterInfo> crtPrinterInfos = await PrinterUtils.AddPrinter(new DeviceService(), printerInfos, _logger);
-                // The shared list is replaced, not merged: earlier entries are dropped and only
-                // the returned printers remain.
-                _printerListViewModel.AppGlobal.PrinterInfos.Clear();
-                crtPrinterInfos.ForEach(p => { _printerListViewModel.AppGlobal.PrinterInfos.Add(p); });
-                Mouse.OverrideCursor = null;
+                try
+                {
+                    // Registration uses whatever the list currently shows, at most the one printer
+                    // from the last search.
+                    List<PrinterInfo> printerInfos = usbPrinterListView.Items.Cast<PrinterInfo>().ToList();
+                    List<PrinterInfo> crtPrinterInfos = await PrinterUtils.AddPrinter(new DeviceService(), printerInfos, _logger);
+                    // The shared list is replaced, not merged: earlier entries are dropped and only
+                    // the returned printers remain.
+                    _printerListViewModel.AppGlobal.PrinterInfos.Clear();
+                    crtPrinterInfos.ForEach(p => { _printerListViewModel.AppGlobal.PrinterInfos.Add(p); });
+                }
+                finally
+                {
+                    Mouse.OverrideCursor = null;
+                }
                 this.Close();
             }
             else

@@ -107,24 +107,28 @@ namespace TalraVia
             if (selectedItems.Count > 0)
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-
-                // Each selected printer gets the device serial shown in the text box before the
-                // upload, since the sync sends it with each printer.
-                selectedItems.ForEach(printer =>
+                try
                 {
-                    printer.DeviceSerial = this.serialTextBox.Text;
-                });
+                    // Each selected printer gets the device serial shown in the text box before the
+                    // upload, since the sync sends it with each printer.
+                    selectedItems.ForEach(printer =>
+                    {
+                        printer.DeviceSerial = this.serialTextBox.Text;
+                    });
 
-                PrinterUtils.MpsMonitoringServiceSync(selectedItems, _logger);
+                    PrinterUtils.MpsMonitoringServiceSync(selectedItems, _logger);
 
-                // After the upload, usage is fetched one printer at a time; because each fetch
-                // replaces the lower list, it ends up showing the last selected printer.
-                foreach (var printerInfo in selectedItems)
-                {
-                    GetMonitoringPrinter(printerInfo);
+                    // After the upload, usage is fetched one printer at a time; because each fetch
+                    // replaces the lower list, it ends up showing the last selected printer.
+                    foreach (var printerInfo in selectedItems)
+                    {
+                        GetMonitoringPrinter(printerInfo);
+                    }
                 }
-
-                Mouse.OverrideCursor = null;
+                finally
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 

@@ -113,7 +113,7 @@ namespace TalraVia
             if (hexValuesSplit.Length == 1) return hexString;
 
             if (hexValuesSplit[0].Equals("FD") == false
-                && hexValuesSplit[1].Equals("E8") == false)
+                || hexValuesSplit[1].Equals("E8") == false)
             {
                 return hexString;
             }

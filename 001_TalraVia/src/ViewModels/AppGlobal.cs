@@ -22,9 +22,10 @@ namespace TalraVia.ViewModels
             set 
             {
                 _loginInfo = value;
+                OnPropertyChanged();
 
-                // The new LoginInfo is announced under each of its property names, so bindings to
-                // those names refresh after a swap.
+                // The new LoginInfo is also announced under each of its property names, so
+                // bindings to those names refresh after a swap.
                 foreach(var pinfo in typeof(LoginInfo).GetProperties())
                 {
                     OnPropertyChanged (pinfo.Name);

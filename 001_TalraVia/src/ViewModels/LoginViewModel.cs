@@ -127,18 +127,16 @@ namespace TalraVia.ViewModels
         }
         /// <summary>
         /// Compares dotted versions part by part as integers, so "3.0.10" sorts above "3.0.9"; a
-        /// part that fails to parse counts as 0.
+        /// part that fails to parse, or that one version lacks, counts as 0.
         /// </summary>
         private int versionCompare(string v1, string v2)
         {
             var vers1 = v1.Split('.');
             var vers2 = v2.Split('.');
-            // Loops over the first version's parts and reads the same index in the second, so the
-            // second must have at least as many parts or indexing throws.
-            for (int i = 0; i < vers1.Length; i++)
+            for (int i = 0; i < Math.Max(vers1.Length, vers2.Length); i++)
             {
-                int.TryParse(vers1[i], out var v);
-                int.TryParse(vers2[i], out var v2_i);
+                int.TryParse(i < vers1.Length ? vers1[i] : "0", out var v);
+                int.TryParse(i < vers2.Length ? vers2[i] : "0", out var v2_i);
                 if (v.CompareTo(v2_i) != 0)
                 {
                     return v.CompareTo(v2_i);
