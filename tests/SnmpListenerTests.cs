@@ -181,6 +181,12 @@ public class SnmpListenerTests
             Assert.True(SnmpV3Entity.CheckTrapMsgAuthCode(trapV3, SnmpV3AuthenticateMode.MD5, "md5authpass"));
             Assert.True(SnmpV3Entity.DecryptTrap(trapV3, SnmpV3AuthenticateMode.MD5, SnmpV3PrivacyMode.DES, "md5privpass"));
             Assert.Equal(("1.3.6.1.6.3.1.1.5.2", 200L, "sent"), (trapV3.SnmpTrapOid, trapV3.SysUpTime, trapV3.VariableBindings[SysName].ToString()));
+
+            v3 = new TaskCompletionSource<SnmpV3TrapArg>();
+            SnmpV3Entity.SendTrap(162, "md5des", SnmpV3AuthenticateMode.MD5, "md5authpass", SnmpV3PrivacyMode.TripleDES, "md5privpass", "1.3.6.1.6.3.1.1.5.2", 300, values);
+            var trap3Des = await v3.Task.WaitAsync(Wait);
+            Assert.True(SnmpV3Entity.DecryptTrap(trap3Des, SnmpV3AuthenticateMode.MD5, SnmpV3PrivacyMode.TripleDES, "md5privpass"));
+            Assert.Equal((300L, "sent"), (trap3Des.SysUpTime, trap3Des.VariableBindings[SysName].ToString()));
         }
         finally
         {

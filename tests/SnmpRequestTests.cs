@@ -10,6 +10,8 @@ public class SnmpRequestTests
     private const string SysName = "1.3.6.1.2.1.1.5.0";
     private const string SysLocation = "1.3.6.1.2.1.1.6.0";
     private const string Supplies = "1.3.6.1.2.1.43.11.1.1.6";
+    // Nothing lies under this root; its textual prefix matches the sibling ipAdEntAddr.10.77.0.2.
+    internal const string RootWithPrefixSibling = "1.3.6.1.2.1.4.20.1.1.1";
 
     [Fact]
     public void V1GetGetNextWalkAndSet()
@@ -23,6 +25,7 @@ public class SnmpRequestTests
         var walk = manager.Walk(Supplies);
         Assert.Equal(new[] { Supplies + ".1.1", Supplies + ".1.2" }, walk.Oids);
         Assert.Equal("Cyan Toner", walk[Supplies + ".1.2"].ToString());
+        Assert.Equal(0, manager.Walk(RootWithPrefixSibling).Count);
 
         var values = new SnmpParameters();
         values.AddOctetString(SysLocation, "room v1");
@@ -39,6 +42,8 @@ public class SnmpRequestTests
 
         SnmpV1Manager.GetToSendBytes(Printer, 161, "public", 3000, out byte[] getRequest, SysName);
         Assert.Equal("test-printer", SnmpV1Manager.Get(Printer, 161, "public", 3000, getRequest, SysName).VariableBindings[SysName].ToString());
+        // No reply bytes: no response.
+        Assert.Null(SnmpV1Manager.Get_DebugGet(Printer, 161, "public", 3000, null, null, SysName));
     }
 
     [Fact]
@@ -55,6 +60,7 @@ public class SnmpRequestTests
         var walk = SnmpV2cManager.Walk(Printer, 161, "public", 3000, "1.3.6.1.2.1.43.11.1.1");
         Assert.Equal(12, walk.Count);
         Assert.Equal("15", walk["1.3.6.1.2.1.43.11.1.1.9.1.2"].ToString());
+        Assert.Equal(0, SnmpV2cManager.Walk(Printer, 161, "public", 3000, RootWithPrefixSibling).Count);
 
         var values = new SnmpParameters();
         values.AddOctetString(SysLocation, "room v2c");

@@ -104,7 +104,7 @@ namespace NetUtility.SNMPMessenger
         }
 
         /// <summary>
-        /// Parses netstat output and kills every process whose UDP line mentions :161 or :162.
+        /// Parses netstat output and kills every process whose UDP line has port 161 or 162.
         /// Returns false only when netstat itself cannot be run.
         /// </summary>
         public static bool KillSNMPPort()
@@ -117,7 +117,7 @@ namespace NetUtility.SNMPMessenger
                 oInfo.UseShellExecute = false;
                 oInfo.CreateNoWindow = true;
 
-                Process oProcess = new System.Diagnostics.Process();
+                using Process oProcess = new System.Diagnostics.Process();
                 oProcess.StartInfo = oInfo;
 
                 oProcess.Start();
@@ -131,7 +131,7 @@ namespace NetUtility.SNMPMessenger
                 {
                     if (line.Contains(" UDP"))
                     {
-                        if (line.Contains(":161") || line.Contains(":162"))
+                        if (line.Contains(":161 ") || line.Contains(":162 "))
                         {
                             try
                             {
@@ -140,7 +140,7 @@ namespace NetUtility.SNMPMessenger
                                 Process.GetProcessById(int.Parse(line.Split(' ')[line.Split(' ').Length - 1])).Kill();
                                 // Stops scanning after the first :162 row that was killed, so
                                 // later rows are not examined.
-                                if (line.Contains(":162"))
+                                if (line.Contains(":162 "))
                                 {
                                     break;
                                 }
@@ -176,11 +176,17 @@ namespace NetUtility.SNMPMessenger
 
                 EventHelper.InvokeAsync(OnReceiveTrap, endpoint, new MessageDispatchrArg(recvBytes));
             }
+            catch (Exception) when (oClient.Client == null)
+            {
+                // EndUse closed the client: the listener ends here.
+                return;
+            }
             finally
             {
-                // Re-arms in finally so that a failed EndReceive still keeps listening. On a
-                // closed client this call throws instead.
-                oClient.BeginReceive(new AsyncCallback(ReceiveTrapCallback), oClient);
+                // Re-arms in finally so that a failed EndReceive still keeps listening, unless
+                // EndUse closed the client.
+                if (oClient.Client != null)
+                    oClient.BeginReceive(new AsyncCallback(ReceiveTrapCallback), oClient);
             }
         }
 
@@ -200,9 +206,14 @@ namespace NetUtility.SNMPMessenger
 
                 EventHelper.InvokeSafe(OnReceiveRequest, endpoint, new MessageDispatchrArg(recvBytes));
             }
+            catch (Exception) when (oClient.Client == null)
+            {
+                return;
+            }
             finally
             {
-                oClient.BeginReceive(new AsyncCallback(ReceiveRequestCallback), oClient);
+                if (oClient.Client != null)
+                    oClient.BeginReceive(new AsyncCallback(ReceiveRequestCallback), oClient);
             }
         }
 
@@ -273,13 +284,13 @@ namespace NetUtility.SNMPMessenger
         }
 
         /// <summary>
-        /// Closing makes the pending BeginReceive complete. Its callback then throws when it tries
-        /// to re-arm.
+        /// Closing makes the pending BeginReceive complete; its callback then ends without
+        /// re-arming. A listener that never bound is skipped.
         /// </summary>
         public static void EndUse()
         {
-            _trapClient.Close();
-            _requestClient.Close();
+            _trapClient?.Close();
+            _requestClient?.Close();
         }
     }
 

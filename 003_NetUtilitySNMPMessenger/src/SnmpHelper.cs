@@ -284,9 +284,8 @@ namespace NetUtility.SNMPMessenger
 			// this decode's values remain in it.
 			BERHelper.readValues.Clear();
 			Asn1Sequence sequence1 = (Asn1Sequence)BERHelper.Decode01(receiveCache);
-			// The returned list is the shared instance itself, so the next call to GetResult
-			// clears whatever a caller still holds. Copy it if the values must outlive that call.
-			return BERHelper.readValues;
+			// A copy is returned, so the next call to GetResult does not clear what a caller holds.
+			return new List<string>(BERHelper.readValues);
 		}
 
 		public static byte[] GetResponseMessage_Debug01(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage)

@@ -337,6 +337,8 @@ namespace NetUtility.SNMPMessenger
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getRequestPdu);
 
             var resopnseSnmpMessage = SnmpHelper.GetResponseMessage_Debug03(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, convertBytes);
+            if (resopnseSnmpMessage == null)
+                return null;
             return SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
         }
         /// <summary>
@@ -613,10 +615,10 @@ namespace NetUtility.SNMPMessenger
             {
                 SnmpResponse mib = SnmpV1Manager.GetNext(agentIP, agentPort, community, receiveTimeout, oid);
                 // The walk ends on no reply, an error status, an empty binding list, or a first
-                // OID outside the root; note StartsWith is a plain text prefix, so root
-                // "1.3.6.1.2.1.1" also matches "1.3.6.1.2.1.10".
+                // OID outside the root; the prefix ends with a dot, so root "1.3.6.1.2.1.1" does
+                // not match "1.3.6.1.2.1.10".
                 if (mib != null && mib.ErrorStatus == (long)SnmpHelper.NoError.LongValue && mib.VariableBindings.Count > 0 &&
-                    mib.VariableBindings.Oids[0].StartsWith(rootOid))
+                    mib.VariableBindings.Oids[0].StartsWith(rootOid + "."))
                 {
                     bool hasNext = true;
                     foreach (var item in mib.VariableBindings.Values)

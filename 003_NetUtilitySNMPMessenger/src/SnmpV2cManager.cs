@@ -397,7 +397,7 @@ namespace NetUtility.SNMPMessenger
                     // The first binding that no longer starts with rootOid, or that reports
                     // EndOfMibView, ends both this loop and the outer loop. Anything after it in
                     // the same reply is ignored.
-                    if (nextOid.StartsWith(rootOid) && item.Value.ValueType != SnmpValueType.EndOfMibView)
+                    if (nextOid.StartsWith(rootOid + ".") && item.Value.ValueType != SnmpValueType.EndOfMibView)
                     {
                         // AddOrUpdate lets an OID returned twice across rounds overwrite its
                         // earlier value instead of failing.

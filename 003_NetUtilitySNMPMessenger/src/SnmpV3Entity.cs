@@ -1058,7 +1058,7 @@ namespace NetUtility.SNMPMessenger
                 foreach (KeyValuePair<string, SnmpValueTypePair> kvp in currentResp.VariableBindings)
                 {
                     nextOid = kvp.Key;
-                    if (nextOid.StartsWith(rootOid))
+                    if (nextOid.StartsWith(rootOid + "."))
                     {
                         if (kvp.Value.ValueType != SnmpValueType.EndOfMibView)
                         {

@@ -25,16 +25,16 @@ namespace NetUtility.SNMPMessenger
             // The privacy key is localized with the same hash as authentication, using the
             // authoritative engine ID.
             byte[] localPriv = authentication.GetLocalKey(privPassword, usm.AuthoritativeEngineID.OctectValue);
-            // Triple DES needs 24 key bytes, while MD5 and SHA-1 give only 16 or 20, so the local
-            // key is expanded first.
+            // Triple DES needs 24 key bytes and 8 pre-IV bytes, while MD5 and SHA-1 give only 16 or
+            // 20, so the local key is expanded to 32 bytes first.
             byte[] key = GetKey(localPriv, authentication, usm.AuthoritativeEngineID.OctectValue);
-            // The IV comes from the local key and the salt sent in PrivacyParameters, so both
+            // The IV comes from the expanded key and the salt sent in PrivacyParameters, so both
             // sides must use the same salt.
-            byte[] initializationVector = GetIV(localPriv, usm.PrivacyParameters.OctectValue);
+            byte[] initializationVector = GetIV(key, usm.PrivacyParameters.OctectValue);
 
             using (TripleDES des = new TripleDESCryptoServiceProvider())
             {
-                des.Key = key;
+                des.Key = key.Take(24).ToArray();
                 des.IV = initializationVector;
 
                 encryptedData = SymmetricTransform(data, des.CreateEncryptor());
@@ -57,11 +57,11 @@ namespace NetUtility.SNMPMessenger
 
             byte[] localPriv = authentication.GetLocalKey(privPassword, usm.AuthoritativeEngineID.OctectValue);
             byte[] key = GetKey(localPriv, authentication, usm.AuthoritativeEngineID.OctectValue);
-            byte[] initializationVector = GetIV(localPriv, usm.PrivacyParameters.OctectValue);
+            byte[] initializationVector = GetIV(key, usm.PrivacyParameters.OctectValue);
 
             using (TripleDES des = new TripleDESCryptoServiceProvider())
             {
-                des.Key = key;
+                des.Key = key.Take(24).ToArray();
                 des.IV = initializationVector;
                 // Zero padding is set only for decryption, so any trailing zero bytes are left on
                 // the output and must be removed by the caller.
@@ -108,13 +108,13 @@ namespace NetUtility.SNMPMessenger
         /// <returns></returns>
         private byte[] GetKey(byte[] localPriv, AuthenticationBase authentication, byte[] engineID)
         {
-            return ExpandKey(localPriv, 24, authentication, engineID);
+            return ExpandKey(localPriv, 32, authentication, engineID);
         }
 
         /// <summary>
         /// 초기값을 설정에 필요한 initilization vector를 획득합니다.
         /// </summary>
-        /// <param name="localPriv">Local Priv</param>
+        /// <param name="localPriv">Local Priv, expanded to 32 bytes</param>
         /// <param name="salt">Salt 값</param>
         /// <returns></returns>
         private byte[] GetIV(byte[] localPriv, byte[] salt)
