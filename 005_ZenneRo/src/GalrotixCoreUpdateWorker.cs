@@ -77,10 +77,11 @@ namespace ZenneRo
                                 // Window 소스 옮기기
                                 UpdateDownloadedFilesForWindows(downloadDir);
                             }
-                            catch
+                            catch (Exception e)
                             {
-                                // A Windows failure is dropped here without a log entry;
-                                // UpdateDownloadedFilesForWindows logs its own errors.
+                                // UpdateDownloadedFilesForWindows logs its own errors; what
+                                // reaches here is the restart in its error handler failing.
+                                _logger.LogError("Failed to start the services again: " + e.Message);
                                 return;
                             }
                         }
@@ -121,9 +122,8 @@ namespace ZenneRo
 
                 _logger.LogInformation("digitFileName:" + digitFileName);
 
-                // A file name with no digits makes double.Parse throw, which stops the pass before
-                // later files are checked.
-                if (double.Parse(digitFileName) < double.Parse(digitFilterSuffix))
+                // A file name with no digits is not a dated log and is kept.
+                if (digitFileName.Length > 0 && double.Parse(digitFileName) < double.Parse(digitFilterSuffix))
                 {
                     File.Delete(fileName);
                     _logger.LogInformation("Deleted fileName:" + fileName);
@@ -226,7 +226,7 @@ namespace ZenneRo
                 startInfo.UseShellExecute = false;
                 startInfo.RedirectStandardOutput = true;
 
-                Process process = Process.Start(startInfo);
+                using Process process = Process.Start(startInfo);
                 // Reading output to the end before WaitForExit keeps a full output pipe from
                 // blocking the script forever.
                 string result = process.StandardOutput.ReadToEnd();
@@ -254,7 +254,7 @@ namespace ZenneRo
                 startInfo.UseShellExecute = false;
                 startInfo.RedirectStandardOutput = true;
 
-                Process process = Process.Start(startInfo);
+                using Process process = Process.Start(startInfo);
                 string result = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 

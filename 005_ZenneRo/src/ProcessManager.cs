@@ -70,7 +70,7 @@ namespace ZenneRo
             if (IsWindow)
             {
                 // Start Windows Service
-                ServiceController serviceController = new ServiceController();
+                using ServiceController serviceController = new ServiceController();
                 serviceController.ServiceName = serviceName;
 
                 try
@@ -120,9 +120,8 @@ namespace ZenneRo
         }
 
         /// <summary>
-        /// Order is agent app, then monitoring, then update. Nothing here checks installation, so
-        /// on Windows a missing service makes reading Status throw, and the remaining stops are
-        /// skipped.
+        /// Order is agent app, then monitoring, then update. As in StartServices, only installed
+        /// services are stopped.
         /// </summary>
         public static void StopServices()
         {
@@ -130,14 +129,21 @@ namespace ZenneRo
             StopPCAgnetApp();
 
             // MonitoringService
-            StopService(MONITORING_SVC_NAME);
+            if (IsInstalledService(MONITORING_SVC_NAME))
+            {
+                StopService(MONITORING_SVC_NAME);
+            }
 
             // UpdateService
-            StopService(UPDATE_SVC_NAME);
+            if (IsInstalledService(UPDATE_SVC_NAME))
+            {
+                StopService(UPDATE_SVC_NAME);
+            }
         }
 
         /// <summary>
-        /// The agent app is stopped only on Windows. Kill does not wait for the process to exit.
+        /// The agent app is stopped only on Windows; each kill waits for the process to exit, so its
+        /// files are free to be replaced.
         /// </summary>
         private static void StopPCAgnetApp()
         {
@@ -150,6 +156,7 @@ namespace ZenneRo
                 foreach (var process in processes)
                 {
                     process.Kill(); // Use with caution, this will terminate the process
+                    process.WaitForExit();
                 }
             }
         }
@@ -163,7 +170,7 @@ namespace ZenneRo
 
             if (isWindows)
             {
-                ServiceController serviceController = new ServiceController();
+                using ServiceController serviceController = new ServiceController();
                 serviceController.ServiceName = serviceName;
 
                 try
