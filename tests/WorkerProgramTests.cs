@@ -114,4 +114,25 @@ public class WorkerProgramTests
         // The timers' first tick comes ten minutes after the start.
         Assert.DoesNotContain("Elapsed Start", File.ReadAllText(log));
     }
+
+    [Fact]
+    public void FailedStartIsReportedWithItsExitCode()
+    {
+        // A settings file that is not JSON, in the folder the program starts in, fails the host's build.
+        var folder = Directory.CreateTempSubdirectory();
+        File.WriteAllText(Path.Combine(folder.FullName, "appsettings.json"), "{ not json");
+        try
+        {
+            var process = Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot(), "006_TelraVo", "bin", "Debug", "net10.0", "TelraVo"))
+                { WorkingDirectory = folder.FullName, RedirectStandardError = true });
+            string error = process.StandardError.ReadToEnd();
+            Assert.True(process.WaitForExit(30000));
+            Assert.Equal(1, process.ExitCode);
+            Assert.Contains("appsettings.json", error);
+        }
+        finally
+        {
+            folder.Delete(true);
+        }
+    }
 }

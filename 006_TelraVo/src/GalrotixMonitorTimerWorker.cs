@@ -49,7 +49,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
                                           _timers.Count,
                                           TimeSpan.FromMinutes(10),
                                           TimeSpan.FromMinutes(1440)),
-                        CurrentInterval = 60
+                        CurrentInterval = 1440
                     });
         _timers.Add(new TimerInfo
                     {
@@ -84,14 +84,28 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
     public void StopTimers()
     {
         //Section to stop Timers
-        _timers.ForEach(ti =>
-                        {
-                            // Stops further callbacks before disposal; a callback already running
-                            // can still index _timers after Clear and throw.
-                            ti.Timer.Change(Timeout.Infinite, Timeout.Infinite);
-                            ti.Timer.Dispose();
-                        });
-        _timers.Clear();
+        lock (_timers)
+        {
+            _timers.ForEach(ti =>
+                            {
+                                // Stops further callbacks before disposal; a callback that starts
+                                // after Clear finds no entry and returns.
+                                ti.Timer.Change(Timeout.Infinite, Timeout.Infinite);
+                                ti.Timer.Dispose();
+                            });
+            _timers.Clear();
+        }
+    }
+
+    /// <summary>
+    /// The timer's entry, or null once StopTimers has cleared the list.
+    /// </summary>
+    private TimerInfo? GetTimer(object state)
+    {
+        lock (_timers)
+        {
+            return _timers.ElementAtOrDefault((int)state);
+        }
     }
 
     public override Task StartAsync(CancellationToken cancellationToken)
@@ -181,7 +195,11 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
     private void UpdateTimer(object state)
     {
         // UpdateTimer has no busy flag, so overlapping ticks can both pass the interval check.
-        TimerInfo timer = _timers[(int)state];
+        TimerInfo? timer = GetTimer(state);
+        if (timer == null)
+        {
+            return;
+        }
         const int intervalCode = 102;
         if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
         {
@@ -206,7 +224,11 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
 
     private void MonitoringTimer(object state)
     {
-        TimerInfo timer = _timers[(int)state];
+        TimerInfo? timer = GetTimer(state);
+        if (timer == null)
+        {
+            return;
+        }
 
         const int intervalCode = 101;
 
@@ -240,7 +262,11 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
 
     private void CmdGetTimer(object state)
     {
-        TimerInfo timer = _timers[(int)state];
+        TimerInfo? timer = GetTimer(state);
+        if (timer == null)
+        {
+            return;
+        }
         const int intervalCode = 1;
         if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
         {
@@ -269,7 +295,11 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
 
     private void ActivateUpdateServiceTimer(object state)
     {
-        TimerInfo timer = _timers[(int)state];
+        TimerInfo? timer = GetTimer(state);
+        if (timer == null)
+        {
+            return;
+        }
         // Shares interval code 1 with CmdGetTimer, so the server's command-fetch interval also
         // drives this timer's period and gating.
         const int intervalCode = 1;
@@ -287,7 +317,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         if (isWindows)
         {
 
-            ServiceController sc = new ServiceController
+            using ServiceController sc = new ServiceController
                                    {
                                        ServiceName = "GalrotixMpsUpdateService"
                                    };
@@ -298,10 +328,14 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
                 if ((sc.Status.Equals(ServiceControllerStatus.Stopped)) ||
                     (sc.Status.Equals(ServiceControllerStatus.Paused)))
                 {
-                    sc.Start();
-                    // Waits with no timeout; if the service never reaches Running, this timer
-                    // thread stays blocked.
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    // A paused service is resumed; a stopped one is started.
+                    if (sc.Status.Equals(ServiceControllerStatus.Paused))
+                        sc.Continue();
+                    else
+                        sc.Start();
+                    // Waits at most a minute, so a service that never reaches Running does not
+                    // hold this timer thread.
+                    sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(1));
                 }
             }
             catch (Exception )

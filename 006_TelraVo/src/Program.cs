@@ -10,12 +10,15 @@ namespace TelraVo
         {
             try
             {
-                // Build and Run block until the host shuts down; any exception escaping startup or
-                // shutdown is swallowed here, so the process exits without logging it.
+                // Build and Run block until the host shuts down.
                 CreateHostBuilder(args).Build().Run();
             }
-            catch (Exception )
+            catch (Exception ex)
             {
+                // An exception escaping startup or shutdown goes to standard error, and the exit
+                // code says the run failed.
+                Console.Error.WriteLine(ex);
+                Environment.ExitCode = 1;
             }
         }
 

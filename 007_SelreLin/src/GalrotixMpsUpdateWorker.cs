@@ -122,9 +122,11 @@ namespace SelreLin
         private void UpdateTimer(object state)
         {
             _logger.LogInformation("UpdateTimer_Elapsed Start.....");
-            // The index comes from SetupTimers. It stays valid only until StopTimers clears the
-            // list.
-            var timerInfo = this._timers[(int)state];
+            // The index comes from SetupTimers; once StopTimers has cleared the list there is no
+            // entry and the callback ends.
+            var timerInfo = GetTimer(state);
+            if (timerInfo == null)
+                return;
             int intervalCode = 102;
             if (!CheckPerformInterval(timerInfo.LastExecuteTime, intervalCode))
                 return;
@@ -148,7 +150,7 @@ namespace SelreLin
 
         private void ActivateWindowsService(string serviceName)
         {
-            var sc = new ServiceController
+            using var sc = new ServiceController
             {
                 ServiceName = serviceName
             };
@@ -157,12 +159,14 @@ namespace SelreLin
             {
                 if (sc.Status == ServiceControllerStatus.Stopped || sc.Status == ServiceControllerStatus.Paused)
                 {
-                    // Start the service if the current status is stopped or paused.
-
-                    sc.Start();
-                    // Waits with no timeout, so this callback blocks until the service reports
-                    // Running.
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    // Start the service if the current status is stopped, resume it if paused.
+                    if (sc.Status == ServiceControllerStatus.Paused)
+                        sc.Continue();
+                    else
+                        sc.Start();
+                    // Waits at most a minute, so a service that never reaches Running does not
+                    // hold this callback and the next service is still activated.
+                    sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(1));
                 }
             }
             catch (Exception)
@@ -175,7 +179,9 @@ namespace SelreLin
         private void ActivateMonitoringServiceTimer(object state)
         {
             _logger.LogInformation("ActivateMonitoringServiceTimer_Elapsed Start.....");
-            var timerInfo = this._timers[(int)state];
+            var timerInfo = GetTimer(state);
+            if (timerInfo == null)
+                return;
             int intervalCode = 1;
             if (!CheckPerformInterval(timerInfo.LastExecuteTime, intervalCode))
                 return;
@@ -201,15 +207,29 @@ namespace SelreLin
 
         public void StopTimers()
         {
-            _timers.ForEach(ti =>
+            lock (_timers)
             {
-                // Stops further callbacks before disposal. A callback already running may still
-                // finish.
-                ti.Timer.Change(-1, -1);
-                ti.Timer.Dispose();
-            });
-            // Clearing lets a later SetupTimers start from index 0 again.
-            _timers.Clear();
+                _timers.ForEach(ti =>
+                {
+                    // Stops further callbacks before disposal. A callback already running may still
+                    // finish.
+                    ti.Timer.Change(-1, -1);
+                    ti.Timer.Dispose();
+                });
+                // Clearing lets a later SetupTimers start from index 0 again.
+                _timers.Clear();
+            }
+        }
+
+        /// <summary>
+        /// The timer's entry, or null once StopTimers has cleared the list.
+        /// </summary>
+        private TimerInfo? GetTimer(object state)
+        {
+            lock (_timers)
+            {
+                return _timers.ElementAtOrDefault((int)state);
+            }
         }
 
         public override Task StartAsync(CancellationToken cancellationToken)
