@@ -108,6 +108,8 @@ namespace FPBookLdap
                 return false;
             }
             LdapDirectoryIdentifier identifier = new LdapDirectoryIdentifier(SServer, NPort);
+            // A connection left by an earlier Connect is released before it is replaced.
+            ldapConnection?.Dispose();
             ldapConnection = new LdapConnection(identifier);
             switch (NAuthType)
             {
