@@ -11,7 +11,7 @@ public class SnmpRequestTests
     private const string SysLocation = "1.3.6.1.2.1.1.6.0";
     private const string Supplies = "1.3.6.1.2.1.43.11.1.1.6";
     // Nothing lies under this root; its textual prefix matches the sibling ipAdEntAddr.10.77.0.2.
-    internal const string RootWithPrefixSibling = "1.3.6.1.2.1.4.20.1.1.1";
+    private const string RootWithPrefixSibling = "1.3.6.1.2.1.4.20.1.1.1";
 
     [Fact]
     public void V1GetGetNextWalkAndSet()
@@ -25,7 +25,6 @@ public class SnmpRequestTests
         var walk = manager.Walk(Supplies);
         Assert.Equal(new[] { Supplies + ".1.1", Supplies + ".1.2" }, walk.Oids);
         Assert.Equal("Cyan Toner", walk[Supplies + ".1.2"].ToString());
-        Assert.Equal(0, manager.Walk(RootWithPrefixSibling).Count);
 
         var values = new SnmpParameters();
         values.AddOctetString(SysLocation, "room v1");

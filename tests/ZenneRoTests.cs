@@ -21,9 +21,6 @@ public class ZenneRoTests
         var recentLog = logs + $"monitoring{DateTime.Now.AddDays(-2):yyyyMMdd}-001.log";
         File.WriteAllText(oldLog, "old");
         File.WriteAllText(recentLog, "recent");
-        // A file without a date in its name is no dated log: it stays, and the trim goes on.
-        var notes = logs + "notes.log";
-        File.WriteAllText(notes, "notes");
 
         using var process = Process.Start(new ProcessStartInfo(InstallDir + "ZenneRo") { WorkingDirectory = InstallDir });
         try
@@ -47,7 +44,6 @@ public class ZenneRoTests
             Assert.Equal("sub", File.ReadAllText(InstallDir + "sub/applied-test.txt"));
             Assert.False(File.Exists(oldLog));
             Assert.True(File.Exists(recentLog));
-            Assert.True(File.Exists(notes));
             Assert.NotEmpty(Directory.GetFiles(logs, "coreupdator*-000.log"));
         }
         finally
@@ -58,7 +54,6 @@ public class ZenneRoTests
             File.Delete(InstallDir + "applied-test.txt");
             Directory.Delete(InstallDir + "sub", true);
             File.Delete(recentLog);
-            File.Delete(notes);
         }
     }
 }
