@@ -62,12 +62,13 @@ internal static class MpsStandIn
     }
 
     /// <summary>
-    /// Replaces the stand-in's answer for a path while the action runs.
+    /// Replaces the stand-in's answer for a path while the action runs (a path without a file of
+    /// its own answers apiResponse.json again after it).
     /// </summary>
     public static void WithAnswer(string name, string answer, Action action)
     {
         string file = Path.Combine(Data, name + ".json");
-        string before = File.ReadAllText(file);
+        string before = File.Exists(file) ? File.ReadAllText(file) : null;
         File.WriteAllText(file, answer);
         try
         {
@@ -75,7 +76,10 @@ internal static class MpsStandIn
         }
         finally
         {
-            File.WriteAllText(file, before);
+            if (before == null)
+                File.Delete(file);
+            else
+                File.WriteAllText(file, before);
         }
     }
 
