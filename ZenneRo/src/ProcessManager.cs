@@ -9,7 +9,7 @@ namespace ZenneRo
     /// </summary>
     public static class ProcessManager
     {
-        private static readonly bool IsWindow = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+        private static readonly bool IsWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
         public const string LINUX_MONITORING_PROCESS_NAME = "TelraVo";
         public const string LINUX_UPDATE_PROCESS_NAME = "SelreLin";
         public const string PC_AGENT_APP_NAME = "TalraVia";
@@ -34,7 +34,7 @@ namespace ZenneRo
 
         private static bool IsInstalledService(string serviceName)
         {
-            if (IsWindow)
+            if (IsWindows)
             {
                 var windowService =
                                    ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
@@ -67,7 +67,7 @@ namespace ZenneRo
         /// </summary>
         public static void StartService(string serviceName)
         {
-            if (IsWindow)
+            if (IsWindows)
             {
                 // Start Windows Service
                 using ServiceController serviceController = new ServiceController();
@@ -103,8 +103,7 @@ namespace ZenneRo
         {
             // Started only when no process of that name is running, so calling this twice never
             // launches a second copy.
-            Process[] pname = Process.GetProcessesByName(processName);
-            if (pname.Length == 0)
+            if (Process.GetProcessesByName(processName).Length == 0)
             {
                 try
                 {
@@ -126,7 +125,7 @@ namespace ZenneRo
         public static void StopServices()
         {
             // PCAgentApp
-            StopPCAgnetApp();
+            StopPCAgentApp();
 
             // MonitoringService
             if (IsInstalledService(MONITORING_SVC_NAME))
@@ -145,9 +144,9 @@ namespace ZenneRo
         /// The agent app is stopped only on Windows; each kill waits for the process to exit, so its
         /// files are free to be replaced.
         /// </summary>
-        private static void StopPCAgnetApp()
+        private static void StopPCAgentApp()
         {
-            if (IsWindow)
+            if (IsWindows)
             {
                 // only in window
                 Process[] processes = Process.GetProcessesByName(PC_AGENT_APP_NAME);
@@ -166,9 +165,7 @@ namespace ZenneRo
         /// </summary>
         private static void StopService(string serviceName)
         {
-            bool isWindows = System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
-
-            if (isWindows)
+            if (IsWindows)
             {
                 using ServiceController serviceController = new ServiceController();
                 serviceController.ServiceName = serviceName;
@@ -192,10 +189,10 @@ namespace ZenneRo
             else // Linux
             {
                 string processName = GetProcessNameByServiceName(serviceName);
-                Process[] pname = Process.GetProcessesByName(processName);
+                Process[] processes = Process.GetProcessesByName(processName);
 
                 // Iterate through the list of processes and kill each one
-                foreach (var process in pname)
+                foreach (var process in processes)
                 {
                     process.Kill(); // Use with caution, this will terminate the process
                 }

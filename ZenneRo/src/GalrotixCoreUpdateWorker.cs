@@ -47,7 +47,7 @@ namespace ZenneRo
 
                     // Cleanup runs on every pass, whether or not an update happened; a missing
                     // folder throws and is logged below.
-                    DeleteLogsFilesForWindows(baseDirectory + "Logs");
+                    DeleteOldLogFiles(baseDirectory + "Logs");
                 }
                 catch (Exception e)
                 {
@@ -102,15 +102,14 @@ namespace ZenneRo
             }
         }
 
-        private void DeleteLogsFilesForWindows(string path)
+        private void DeleteOldLogFiles(string path)
         {
-            var today = DateTime.Now;
-            today = today.AddDays(-3);
+            var thresholdDay = DateTime.Now.AddDays(-3);
             // Threshold digits are the local date three days back plus 000, eleven digits in all.
             // A file from that day with counter 000 is not smaller and is kept.
-            var thresholdDate = today.ToString("yyyyMMdd") + "-000";
+            var thresholdDate = thresholdDay.ToString("yyyyMMdd") + "-000";
 
-            var digitFilterSuffix = new string(thresholdDate.ToCharArray().Where(char.IsDigit).ToArray());
+            var digitFilterSuffix = new string(thresholdDate.Where(char.IsDigit).ToArray());
 
             _logger.LogInformation("path:" + path + ",digitFilterSuffix:" + digitFilterSuffix);
 
@@ -118,7 +117,7 @@ namespace ZenneRo
 
             foreach (string fileName in logFiles)
             {
-                var digitFileName = new string(Path.GetFileName(fileName).ToCharArray().Where(char.IsDigit).ToArray());
+                var digitFileName = new string(Path.GetFileName(fileName).Where(char.IsDigit).ToArray());
 
                 _logger.LogInformation("digitFileName:" + digitFileName);
 

@@ -1,4 +1,3 @@
-using ZenneRo;
 using Karambolo.Extensions.Logging.File;
 
 namespace ZenneRo
