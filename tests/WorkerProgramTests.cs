@@ -100,7 +100,7 @@ public class WorkerProgramTests
     }
 
     [Theory]
-    [InlineData("006_TelraVo", "TelraVo", "monitoring", "*** MONITORING RELEASE ***")]
+    [InlineData("TelraVo", "TelraVo", "monitoring", "*** MONITORING RELEASE ***")]
     [InlineData("007_SelreLin", "SelreLin", "updator", "*** UPDATE RELEASE ***")]
     public void StartsWritesItsLogAndStopsCleanly(string part, string program, string logName, string startLine)
     {
@@ -123,7 +123,7 @@ public class WorkerProgramTests
         File.WriteAllText(Path.Combine(folder.FullName, "appsettings.json"), "{ not json");
         try
         {
-            var process = Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot(), "006_TelraVo", "bin", "Debug", "net10.0", "TelraVo"))
+            var process = Process.Start(new ProcessStartInfo(Path.Combine(RepoRoot(), "TelraVo", "bin", "Debug", "net10.0", "TelraVo"))
                 { WorkingDirectory = folder.FullName, RedirectStandardError = true });
             string error = process.StandardError.ReadToEnd();
             Assert.True(process.WaitForExit(30000));

@@ -48,8 +48,8 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
                         Timer = new Timer(UpdateTimer,
                                           _timers.Count,
                                           TimeSpan.FromMinutes(10),
-                                          TimeSpan.FromMinutes(1440)),
-                        CurrentInterval = 1440
+                                          TimeSpan.FromMinutes(Period.DAY)),
+                        CurrentInterval = Period.DAY
                     });
         _timers.Add(new TimerInfo
                     {
@@ -57,8 +57,8 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
                         Timer = new Timer(MonitoringTimer,
                                           _timers.Count,
                                           TimeSpan.FromMinutes(10),
-                                          TimeSpan.FromMinutes(10)),
-                        CurrentInterval = 10
+                                          TimeSpan.FromMinutes(Period.MonitoringDefault)),
+                        CurrentInterval = Period.MonitoringDefault
                     });
         _timers.Add(new TimerInfo
                     {
@@ -200,14 +200,14 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         {
             return;
         }
-        const int intervalCode = 102;
+        const int intervalCode = IntervalConstants.UpdateTimer;
         if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
         {
             return;
         }
 
         timer.LastExecuteTime = DateTime.UtcNow;
-        var dtA = DateTime.Now;
+        var startTime = DateTime.Now;
         try
         {
             _updateManager.OnScheduledTimedEvent();
@@ -219,7 +219,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
             _logger.LogError($"UpdateTimer Error");
         }
 
-        _logger.LogInformation($"UpdateTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+        _logger.LogInformation($"UpdateTimer...: {(DateTime.Now - startTime).TotalMilliseconds}");
     }
 
     private void MonitoringTimer(object state)
@@ -230,7 +230,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
             return;
         }
 
-        const int intervalCode = 101;
+        const int intervalCode = IntervalConstants.MonitoringTimer;
 
         // IsBusy skips a tick while a previous monitoring run is still going; it is reset even
         // after an exception because the catch swallows it.
@@ -242,7 +242,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         timer.LastExecuteTime = DateTime.UtcNow;
         timer.IsBusy = true;
 
-        var dtA = DateTime.Now;
+        var startTime = DateTime.Now;
 
         try
         {
@@ -256,7 +256,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         }
 
         timer.IsBusy = false;
-        _logger.LogInformation($"MonitoringTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+        _logger.LogInformation($"MonitoringTimer...: {(DateTime.Now - startTime).TotalMilliseconds}");
 
     }
 
@@ -267,7 +267,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         {
             return;
         }
-        const int intervalCode = 1;
+        const int intervalCode = IntervalConstants.CmdGet;
         if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
         {
             return;
@@ -275,7 +275,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
 
         timer.LastExecuteTime = DateTime.UtcNow;
 
-        var dtA = DateTime.Now;
+        var startTime = DateTime.Now;
 
         try
         {
@@ -290,7 +290,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
             _logger.LogError(e.Message + " ==> " + e.StackTrace);
         }
 
-        _logger.LogInformation($"CmdGetTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+        _logger.LogInformation($"CmdGetTimer...: {(DateTime.Now - startTime).TotalMilliseconds}");
     }
 
     private void ActivateUpdateServiceTimer(object state)
@@ -302,7 +302,7 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         }
         // Shares interval code 1 with CmdGetTimer, so the server's command-fetch interval also
         // drives this timer's period and gating.
-        const int intervalCode = 1;
+        const int intervalCode = IntervalConstants.CmdGet;
         if (!CheckPerformInterval(timer.LastExecuteTime, intervalCode))
         {
             return;
@@ -310,16 +310,14 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
 
         timer.LastExecuteTime = DateTime.UtcNow;
 
-        var dtA = DateTime.Now;
+        var startTime = DateTime.Now;
 
-        var isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
-
-        if (isWindows)
+        if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
         {
 
             using ServiceController sc = new ServiceController
                                    {
-                                       ServiceName = "GalrotixMpsUpdateService"
+                                       ServiceName = MpsConstants.UPDATE_SVC_NAME
                                    };
 
             //check service status 
@@ -345,13 +343,13 @@ public class GalrotixMonitorTimerWorker : GalrotixBackgroundService
         }
         else
         {
-            ProcessManager.ActivateService("SelreLin", "/root/GalrotixMpsServicesLinux/SelreLin");
+            ProcessManager.ActivateService(MpsConstants.LINUX_UPDATE_PROCESS_NAME, MpsConstants.LINUX_UPDATE_EXEC_PATH);
         }
 
         // Runs even when starting the service failed, since that exception is caught above.
         CheckAndApplyInterval(intervalCode, (int)state);
 
-        _logger.LogInformation($"ActivateUpdatorServiceTimer...: {(DateTime.Now - dtA).TotalMilliseconds}");
+        _logger.LogInformation($"ActivateUpdatorServiceTimer...: {(DateTime.Now - startTime).TotalMilliseconds}");
 
     }
 
