@@ -22,7 +22,7 @@ fi
 
 # Build; 005, 006, 007 and the update script are installed as the README says.
 dotnet build GalrotixMps.slnx --disable-build-servers
-for part in ZenneRo/ZenneRo TelraVo/TelraVo 007_SelreLin/SelreLin; do
+for part in ZenneRo/ZenneRo TelraVo/TelraVo SelreLin/SelreLin; do
     dotnet publish $part.csproj --disable-build-servers -o "$INSTALL_DIR"
 done
 install -D -m 755 ZenneRo/src/GalroTixCore.sh /srv/GalrotixAgent/updateShells/GalroTixCore.sh

@@ -57,7 +57,7 @@ public class WorkerProgramTests
     public void FirstTicksAfterTenMinutesReachTheStandInAndTheUpdateIsApplied()
     {
         string install = UpdateTests.InstallDir;
-        MpsStandIn.Install(Path.Combine(RepoRoot(), "007_SelreLin", "bin", "Debug", "net10.0"));
+        MpsStandIn.Install(Path.Combine(RepoRoot(), "SelreLin", "bin", "Debug", "net10.0"));
         MpsStandIn.Install(install, MpsStandIn.Printer());
         string served = Directory.CreateDirectory(Path.Combine(MpsStandIn.Data, "download")).FullName;
         using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(served, "e2e-update.zip"), System.IO.Compression.ZipArchiveMode.Create))
@@ -70,7 +70,7 @@ public class WorkerProgramTests
         {
             var core = Launch(install + "ZenneRo");
             Launch(install + "TelraVo");
-            var (_, updatorLog) = Start("007_SelreLin", "SelreLin", "updator");
+            var (_, updatorLog) = Start("SelreLin", "SelreLin", "updator");
             try
             {
                 Thread.Sleep(TimeSpan.FromMinutes(9));
@@ -101,7 +101,7 @@ public class WorkerProgramTests
 
     [Theory]
     [InlineData("TelraVo", "TelraVo", "monitoring", "*** MONITORING RELEASE ***")]
-    [InlineData("007_SelreLin", "SelreLin", "updator", "*** UPDATE RELEASE ***")]
+    [InlineData("SelreLin", "SelreLin", "updator", "*** UPDATE RELEASE ***")]
     public void StartsWritesItsLogAndStopsCleanly(string part, string program, string logName, string startLine)
     {
         var (process, log) = Start(part, program, logName);

@@ -3,9 +3,7 @@ using System.ServiceProcess;
 using System.Runtime.InteropServices;
 using QuavoFen.Models;
 using QuavoFen;
-using Microsoft.Extensions.Logging.Abstractions;
 using QuavoFen.Services;
-using System.Diagnostics;
 
 namespace SelreLin
 {
@@ -69,8 +67,7 @@ namespace SelreLin
                             // held.
                             monitoringSettings = Task.Run(async () =>
                             {
-                                var settings = await _deviceService.GetMonitoringSettings(new MonitoringSettingsRequest() { DeviceSerial = loginInfo.DeviceSerial });
-                                return settings;
+                                return await _deviceService.GetMonitoringSettings(new MonitoringSettingsRequest() { DeviceSerial = loginInfo.DeviceSerial });
                             }).GetAwaiter().GetResult();
                         }
                     }
@@ -102,7 +99,7 @@ namespace SelreLin
             try
             {
                 // A null result (no settings or no matching code) leaves the timer unchanged.
-                var newInterval = monitoringSettings?.Intervals?.Where(i => i.Code == code).Select(i => i).FirstOrDefault()?.Interval;
+                var newInterval = monitoringSettings?.Intervals?.FirstOrDefault(i => i.Code == code)?.Interval;
                 if (newInterval != null)
                 {
                     if (this._timers[timerIndex].CurrentInterval != newInterval)
@@ -127,7 +124,7 @@ namespace SelreLin
             var timerInfo = GetTimer(state);
             if (timerInfo == null)
                 return;
-            int intervalCode = 102;
+            int intervalCode = IntervalConstants.UpdateTimer;
             if (!CheckPerformInterval(timerInfo.LastExecuteTime, intervalCode))
                 return;
             // The time is stamped before the update runs, so a failed update still waits out a
@@ -182,22 +179,21 @@ namespace SelreLin
             var timerInfo = GetTimer(state);
             if (timerInfo == null)
                 return;
-            int intervalCode = 1;
+            int intervalCode = IntervalConstants.CmdGet;
             if (!CheckPerformInterval(timerInfo.LastExecuteTime, intervalCode))
                 return;
             // The time is stamped before the services are checked, as in UpdateTimer.
             timerInfo.LastExecuteTime = DateTime.UtcNow;
 
-            bool runningOnWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
-            if (runningOnWindows)
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                this.ActivateWindowsService("GalrotixMpsMonitoringService");
-                this.ActivateWindowsService("QuavoFenUpdateService");
+                this.ActivateWindowsService(MpsConstants.MONITORING_SVC_NAME);
+                this.ActivateWindowsService(MpsConstants.UPDATE_CORE_SVC_NAME);
             }
             else
             {
                 // linux use Process manager instead of Windows Service Manager...
-                ProcessManager.ActivateService("TelraVo", $"/root/GalrotixMpsServicesLinux/TelraVo");
+                ProcessManager.ActivateService(MpsConstants.LINUX_MONITORING_PROCESS_NAME, MpsConstants.LINUX_MONITORING_EXEC_PATH);
             }
 
             // Runs on every performed tick, so interval changes apply only after the next fetch.
@@ -213,7 +209,7 @@ namespace SelreLin
                 {
                     // Stops further callbacks before disposal. A callback already running may still
                     // finish.
-                    ti.Timer.Change(-1, -1);
+                    ti.Timer.Change(Timeout.Infinite, Timeout.Infinite);
                     ti.Timer.Dispose();
                 });
                 // Clearing lets a later SetupTimers start from index 0 again.
@@ -237,7 +233,7 @@ namespace SelreLin
             // Perform post-startup activities here
             SetupTimers();
             IsRunning = true;
-            _logger.LogDebug($"OnStart");
+            _logger.LogDebug("OnStart");
 
             return Task.CompletedTask;
         }
@@ -246,7 +242,7 @@ namespace SelreLin
         {
             StopTimers();
             IsRunning = false;
-            _logger.LogDebug($"OnStop");
+            _logger.LogDebug("OnStop");
 
             return Task.CompletedTask;
         }
