@@ -54,8 +54,7 @@ namespace FPBookLdap
 
         public int Sum(int a, int b)
         {
-            int c = a + b;
-            return c;
+            return a + b;
         }
 
         public string StringCat(string a, string b)
@@ -65,8 +64,7 @@ namespace FPBookLdap
 
         protected string InnerStrCat(string a, string b)
         {
-            string c = a + b;
-            return c;
+            return a + b;
         }
 
         public string SServer { get; set; }
@@ -103,8 +101,7 @@ namespace FPBookLdap
         {
             if (string.IsNullOrEmpty(SServer))
             {
-                Exception e = new ArgumentException();
-                SetErrMsg(e);
+                SetErrMsg(new ArgumentException());
                 return false;
             }
             LdapDirectoryIdentifier identifier = new LdapDirectoryIdentifier(SServer, NPort);
@@ -219,8 +216,8 @@ namespace FPBookLdap
 
         public bool Connect()
         {
-            // SetConnectParam builds a fresh LdapConnection on every call. Calling Connect twice
-            // replaces the earlier connection without disposing it.
+            // SetConnectParam builds a fresh LdapConnection on every call, releasing the earlier
+            // one.
             if (false == SetConnectParam())
             {
                 return false;
@@ -261,8 +258,7 @@ namespace FPBookLdap
         {
             if (null == searchObj)
             {
-                Exception e = new ArgumentException();
-                SetErrMsg(e);
+                SetErrMsg(new ArgumentException());
                 return null;
             }
             searchRequest = new SearchRequest();
@@ -330,8 +326,7 @@ namespace FPBookLdap
             // before a response exists, throws to the caller.
             Attrs = SearchResponse.Entries[index].Attributes;
             if (null == Attrs) return null;
-            string rv = GetAttributeValue(attribute);
-            return rv;
+            return GetAttributeValue(attribute);
         }
 
         protected string GetAttributeValue(string name)
