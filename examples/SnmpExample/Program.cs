@@ -1,4 +1,4 @@
-// Example for 003 NetUtilitySNMPMessenger: a v2c get of a printer's description and a walk of its
+// Example for 003 NetUtility.SNMPMessenger: a v2c get of a printer's description and a walk of its
 // supply table. Usage: SnmpExample [printer address] [community]
 using NetUtility.SNMPMessenger;
 

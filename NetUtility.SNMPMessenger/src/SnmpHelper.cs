@@ -240,7 +240,7 @@ namespace NetUtility.SNMPMessenger
 		/// <summary>
 		/// UDP Request 메세지를 수신 받았을에 대한 event
 		/// </summary>
-		public static event EventHandler<MessageDispatchrArg> OnReceiveRequest;
+		public static event EventHandler<MessageDispatcherArg> OnReceiveRequest;
 
 		private static uint IOC_IN = 0x80000000;
 
@@ -283,18 +283,18 @@ namespace NetUtility.SNMPMessenger
 			// readValues is a static list shared by every caller. It is cleared first so that only
 			// this decode's values remain in it.
 			BERHelper.readValues.Clear();
-			Asn1Sequence sequence1 = (Asn1Sequence)BERHelper.Decode01(receiveCache);
+			Asn1Sequence sequence1 = (Asn1Sequence)BERHelper.DecodeAndReadValues(receiveCache);
 			// A copy is returned, so the next call to GetResult does not clear what a caller holds.
 			return new List<string>(BERHelper.readValues);
 		}
 
-		public static byte[] GetResponseMessage_Debug01(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage)
+		public static byte[] EncodeRequestMessage(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage)
 		{
 			// This only encodes. Nothing is sent and the address, port and timeout are ignored.
 			return BERHelper.Encode(requestMessage);
 		}
 
-		public static byte[] GetResponseMessage_Debug02(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage, byte[] messageBytes)
+		public static byte[] GetRawResponse(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage, byte[] messageBytes)
 		{
 			IPEndPoint targetEndPoint = new IPEndPoint(targetIP, targetPort);
 			// The given bytes are sent as they are and the raw reply is returned undecoded.
@@ -302,7 +302,7 @@ namespace NetUtility.SNMPMessenger
 			return  MessageDispatcher.GetResponse(messageBytes, targetEndPoint, timeout);
 		}
 
-		public static SnmpMessage GetResponseMessage_Debug03(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage, byte[] receiveCache)
+		public static SnmpMessage DecodeResponseMessage(IPAddress targetIP, int targetPort, int timeout, SnmpMessage requestMessage, byte[] receiveCache)
 		{
 			IPEndPoint targetEndPoint = new IPEndPoint(targetIP, targetPort);
 			// This decodes bytes the caller already received. No network traffic happens here.
@@ -399,7 +399,7 @@ namespace NetUtility.SNMPMessenger
 			// must decode them itself.
 			byte[] messageBytes = BERHelper.Encode(requestMessage);
 
-			byte[] readyBufferr = null;
+			byte[] receiveBuffer = null;
 			IPEndPoint ipEndPoint = new IPEndPoint(targetIP, targetPort);
 				// The using block disposes the socket as soon as the single reply has been read,
 				// or when Receive throws.
@@ -416,11 +416,11 @@ namespace NetUtility.SNMPMessenger
 				client.Send(messageBytes, messageBytes.Length);
 				// Receive overwrites ipEndPoint with the sender's address. The bytes are returned
 				// raw and are not decoded.
-				readyBufferr = client.Receive(ref ipEndPoint);
+				receiveBuffer = client.Receive(ref ipEndPoint);
 			
 			}
 			// 回傳的數據
-			return readyBufferr;
+			return receiveBuffer;
 			
 		}
 		private static void ChangeUdpIoControl(UdpClient client)
@@ -453,7 +453,7 @@ namespace NetUtility.SNMPMessenger
 		/// <param name="timeout">SNMP 요청에 대한 타임아웃</param>
 		/// <param name="messageBytes">SNMP 형식으로 데이터를 인코딩 한 메시지</param>
 		/// <returns>SNMP 응답메시지</returns>
-		public static SnmpMessage GetResponseMessageWeithByte(IPAddress targetIP, int targetPort, int timeout, byte[] messageBytes)
+		public static SnmpMessage GetResponseMessageWithBytes(IPAddress targetIP, int targetPort, int timeout, byte[] messageBytes)
 		{
 			IPEndPoint targetEndPoint = new IPEndPoint(targetIP, targetPort);
 			// The bytes must already be a complete BER-encoded SNMP message, because they are sent
@@ -946,7 +946,7 @@ namespace NetUtility.SNMPMessenger
 				PDU = (PDUBase)sequence[2]
 			};
 		}
-		public static SnmpMessage GetSnmpMessage01(Asn1Sequence sequence)
+		public static SnmpMessage GetSnmpMessageAnyVersion(Asn1Sequence sequence)
 		{
 			// This variant skips the version check and accepts any version value, including null.
 			Asn1Integer version = sequence[0] as Asn1Integer;

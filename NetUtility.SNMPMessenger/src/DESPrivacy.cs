@@ -61,9 +61,9 @@ namespace NetUtility.SNMPMessenger
         {
             // The count is cast to int, so boot counts above int.MaxValue wrap. Reversing makes a
             // little-endian host's bytes big-endian.
-            byte[] dataTrasnform = BitConverter.GetBytes((int)usm.AuthoritativeEngineBoots.LongValue).Reverse().ToArray();
+            byte[] dataTransform = BitConverter.GetBytes((int)usm.AuthoritativeEngineBoots.LongValue).Reverse().ToArray();
             byte[] localBuf = new byte[8];
-            Array.Copy(dataTrasnform, localBuf, 4);
+            Array.Copy(dataTransform, localBuf, 4);
             byte[] randomBytes = new byte[4];
             using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
             {

@@ -29,7 +29,7 @@ namespace NetUtility.SNMPMessenger
         /// <summary>
         /// 消息分发器收到请求后事件
         /// </summary>
-        private static void MessageDispatcher_OnReceiveRequest(object sender, MessageDispatchrArg e)
+        private static void MessageDispatcher_OnReceiveRequest(object sender, MessageDispatcherArg e)
         {
             IPEndPoint senderIPEndPoint = sender as IPEndPoint;
             if (senderIPEndPoint == null)

@@ -32,22 +32,22 @@ namespace NetUtility.SNMPMessenger
             int iTrapPort = 162;
             string sTrapPort = "162";
 
-            int iRecievePort = 161;
-            string sRecievePort = "161";
+            int iReceivePort = 161;
+            string sReceivePort = "161";
             try
             {
                 // Ends any process already holding UDP 161 or 162, so that the binds below can
                 // succeed.
                 KillSNMPPort();
-                if (sRecievePort.Trim() != "")
+                if (sReceivePort.Trim() != "")
                 {
-                    iRecievePort = Convert.ToInt32(sRecievePort);
+                    iReceivePort = Convert.ToInt32(sReceivePort);
                 }
                 // -1 disables the listener; the request client is then null, and SendResponse and
                 // EndUse would throw.
-                if (iRecievePort != -1)
+                if (iReceivePort != -1)
                 {
-                    _requestClient = new UdpClient(iRecievePort);
+                    _requestClient = new UdpClient(iReceivePort);
                     // Must run before receiving; otherwise an ICMP port-unreachable caused by an
                     // earlier send fails the next receive with a connection reset.
                     ChangeUdpIoControl(_requestClient);
@@ -174,7 +174,7 @@ namespace NetUtility.SNMPMessenger
                 // the event sender.
                 recvBytes = oClient.EndReceive(ar, ref endpoint);
 
-                EventHelper.InvokeAsync(OnReceiveTrap, endpoint, new MessageDispatchrArg(recvBytes));
+                EventHelper.InvokeAsync(OnReceiveTrap, endpoint, new MessageDispatcherArg(recvBytes));
             }
             catch (Exception) when (oClient.Client == null)
             {
@@ -204,7 +204,7 @@ namespace NetUtility.SNMPMessenger
             {
                 recvBytes = oClient.EndReceive(ar, ref endpoint);
 
-                EventHelper.InvokeSafe(OnReceiveRequest, endpoint, new MessageDispatchrArg(recvBytes));
+                EventHelper.InvokeSafe(OnReceiveRequest, endpoint, new MessageDispatcherArg(recvBytes));
             }
             catch (Exception) when (oClient.Client == null)
             {
@@ -217,8 +217,8 @@ namespace NetUtility.SNMPMessenger
             }
         }
 
-        public static event EventHandler<MessageDispatchrArg> OnReceiveTrap;
-        public static event EventHandler<MessageDispatchrArg> OnReceiveRequest;
+        public static event EventHandler<MessageDispatcherArg> OnReceiveTrap;
+        public static event EventHandler<MessageDispatcherArg> OnReceiveRequest;
 
         /// <summary>
         /// Sends from a fresh ephemeral port, so replies do not arrive at the 161 or 162 listeners.
@@ -294,12 +294,12 @@ namespace NetUtility.SNMPMessenger
         }
     }
 
-    internal class MessageDispatchrArg : EventArgs
+    internal class MessageDispatcherArg : EventArgs
     {
         /// <summary>
         /// The array is stored as is, without copying.
         /// </summary>
-        public MessageDispatchrArg(byte[] message)
+        public MessageDispatcherArg(byte[] message)
         {
             this.Message = message;
         }

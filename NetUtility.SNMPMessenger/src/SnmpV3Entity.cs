@@ -29,8 +29,8 @@ namespace NetUtility.SNMPMessenger
             _selfEngineTimeTimer.Elapsed += new ElapsedEventHandler(SelfEngineTimeTimer_Elapsed);
             _selfEngineTimeTimer.Start();
 
-            MessageDispatcher.OnReceiveRequest += new EventHandler<MessageDispatchrArg>(MessageDispatcher_OnReceiveRequest);
-            MessageDispatcher.OnReceiveTrap += new EventHandler<MessageDispatchrArg>(MessageDispatcher_OnReceiveTrap);
+            MessageDispatcher.OnReceiveRequest += new EventHandler<MessageDispatcherArg>(MessageDispatcher_OnReceiveRequest);
+            MessageDispatcher.OnReceiveTrap += new EventHandler<MessageDispatcherArg>(MessageDispatcher_OnReceiveTrap);
         }
         /// <summary>
         /// 자체 엔지니 정보와 관련된 정도를 주기적으로 관리한다
@@ -90,7 +90,7 @@ namespace NetUtility.SNMPMessenger
         /// <summary>
         /// RemoteAgent 에서 SnmpTrap 을 받을 때 발생하는 이벤트
         /// </summary>
-        private static void MessageDispatcher_OnReceiveTrap(object sender, MessageDispatchrArg e)
+        private static void MessageDispatcher_OnReceiveTrap(object sender, MessageDispatcherArg e)
         {
             IPEndPoint ipepSender = sender as IPEndPoint;
             SnmpV3Message message = SnmpHelper.GetSnmpV3Message(BERHelper.Decode(e.Message) as Asn1Sequence);
@@ -318,7 +318,7 @@ namespace NetUtility.SNMPMessenger
         /// <summary>
         /// RemoteAgent 에서 SnmpRequest 을 받을 때 발생하는 이벤트
         /// </summary>
-        private static void MessageDispatcher_OnReceiveRequest(object sender, MessageDispatchrArg e)
+        private static void MessageDispatcher_OnReceiveRequest(object sender, MessageDispatcherArg e)
         {
             IPEndPoint ipepSender = sender as IPEndPoint;
             SnmpV3Message message = SnmpHelper.GetSnmpV3Message(BERHelper.Decode(e.Message) as Asn1Sequence);

@@ -32,7 +32,7 @@ namespace NetUtility.SNMPMessenger
         };
 
         /// <summary>
-        /// The varbind values read by the last Decode01, as text, in the order they came.
+        /// The varbind values read by the last DecodeAndReadValues, as text, in the order they came.
         /// </summary>
         public static List<string> readValues = new List<string>();
 
@@ -52,7 +52,7 @@ namespace NetUtility.SNMPMessenger
         /// <summary>
         /// Decodes as Decode does, and adds the text of each varbind value to readValues.
         /// </summary>
-        public static Asn1Type Decode01(byte[] data)
+        public static Asn1Type DecodeAndReadValues(byte[] data)
         {
             int position = 0;
             return Read(data, ref position, readValues);

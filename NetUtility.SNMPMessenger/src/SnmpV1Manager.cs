@@ -101,7 +101,7 @@ namespace NetUtility.SNMPMessenger
         /// <summary>
         /// 消息分发器收到Trap后事件
         /// </summary>
-        private static void MessageDispatcher_OnReceiveTrap(object sender, MessageDispatchrArg e)
+        private static void MessageDispatcher_OnReceiveTrap(object sender, MessageDispatcherArg e)
         {
             // The dispatcher passes the remote endpoint as the sender; anything else is dropped.
             IPEndPoint senderIPEndPoint = sender as IPEndPoint;
@@ -167,14 +167,14 @@ namespace NetUtility.SNMPMessenger
             SnmpResponse response = null;
             // The reply is matched against the request inside the caller's bytes, which are sent.
             SnmpMessage snmpMessage = SnmpHelper.GetSnmpMessage(BERHelper.Decode(messageBytes) as Asn1Sequence);
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, messageBytes);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, messageBytes);
+            if (responseSnmpMessage == null)
                 return null;
             // A reply is accepted only when its version is 1 and its request ID equals the one
             // sent; otherwise the method returns null just as it does on no reply.
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -193,12 +193,12 @@ namespace NetUtility.SNMPMessenger
             SnmpResponse response = null;
             GetRequestPDU getRequestPdu = SnmpHelper.BuildGetPdu(oid);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getRequestPdu);
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout,snmpMessage);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout,snmpMessage);
+            if (responseSnmpMessage == null)
                 return null;
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -236,12 +236,12 @@ namespace NetUtility.SNMPMessenger
             // The out parameter must be assigned before the helper call so every path leaves it
             // defined.
             messageBytes = null;
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out messageBytes);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out messageBytes);
+            if (responseSnmpMessage == null)
                 return null;
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -262,7 +262,7 @@ namespace NetUtility.SNMPMessenger
             messageBytes = null;
             // The parsed reply is discarded; the method is called only for the bytes it puts in
             // messageBytes.
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out messageBytes);
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out messageBytes);
         }
         /// <summary>
         /// Gets the send bytes data.
@@ -310,7 +310,7 @@ namespace NetUtility.SNMPMessenger
         {
             GetRequestPDU getRequestPdu = SnmpHelper.BuildGetPdu(oid);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getRequestPdu);
-            var receiveByte = SnmpHelper.GetResponseMessage_Debug01(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage);
+            var receiveByte = SnmpHelper.EncodeRequestMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage);
             string data = string.Empty;
             for (int i = 0; i < receiveByte.Length; i++)
             {
@@ -336,10 +336,10 @@ namespace NetUtility.SNMPMessenger
             GetRequestPDU getRequestPdu = SnmpHelper.BuildGetPdu(oid);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getRequestPdu);
 
-            var resopnseSnmpMessage = SnmpHelper.GetResponseMessage_Debug03(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, convertBytes);
-            if (resopnseSnmpMessage == null)
+            var responseSnmpMessage = SnmpHelper.DecodeResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, convertBytes);
+            if (responseSnmpMessage == null)
                 return null;
-            return SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+            return SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
         }
         /// <summary>
         /// Gets the debug01.
@@ -357,24 +357,24 @@ namespace NetUtility.SNMPMessenger
             GetRequestPDU getRequestPdu = SnmpHelper.BuildGetPdu(oid);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getRequestPdu);
 
-            byte[] toSendBytes = GetRunBytes(toSend);
+            byte[] toSendBytes = ParseDecimalBytes(toSend);
             // The request bytes go through a parse-to-text-and-back round trip before the second
-            // exchange, so convertBytes carries the same trimming that GetRunBytes applies.
-            toSendBytes = SnmpHelper.GetResponseMessage_Debug02(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, toSendBytes);
+            // exchange, so convertBytes carries the same trimming that ParseDecimalBytes applies.
+            toSendBytes = SnmpHelper.GetRawResponse(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, toSendBytes);
 
             toSend = string.Empty;
             for (int i = 0; i < toSendBytes.Length; i++)
             {
                 toSend += i == 0 ? toSendBytes[i].ToString() : " " + toSendBytes[i].ToString();
             }
-            byte[] convertBytes = GetRunBytes(toSend);
+            byte[] convertBytes = ParseDecimalBytes(toSend);
 
-            var resopnseSnmpMessage = SnmpHelper.GetResponseMessage_Debug03(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, convertBytes);
-            if (resopnseSnmpMessage == null)
+            var responseSnmpMessage = SnmpHelper.DecodeResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, convertBytes);
+            if (responseSnmpMessage == null)
                 return null;
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -382,7 +382,7 @@ namespace NetUtility.SNMPMessenger
         /// <summary>
         /// 转换为正常字节
         /// </summary>
-        private static byte[] GetRunBytes(string value)
+        private static byte[] ParseDecimalBytes(string value)
         {
             // Input is the decimal, space-separated form built by the debug methods; any token
             // that is not a number from 0 to 255 makes the whole result null.
@@ -390,24 +390,24 @@ namespace NetUtility.SNMPMessenger
             var runBytesValue = new List<byte>();
             try
             {
-                int kno = 0;
-                foreach (string runname in values)
+                int zeroCount = 0;
+                foreach (string token in values)
                 {
-                    if (runname == "0")
+                    if (token == "0")
                     {
-                        kno++;
+                        zeroCount++;
                         // Two zero tokens in a row mark the end of data: the first zero already
                         // added is removed and parsing stops, so "5 0 0 7" yields {5}, while a
                         // single zero stays, as in "5 0 7" giving {5, 0, 7}.
-                        if (kno == 2)
+                        if (zeroCount == 2)
                         {
                             runBytesValue.RemoveAt(runBytesValue.Count - 1);
                             break;
                         }
                     }
                     else
-                        kno = 0;
-                    runBytesValue.Add(Convert.ToByte(runname));
+                        zeroCount = 0;
+                    runBytesValue.Add(Convert.ToByte(token));
                 }
                 return runBytesValue.ToArray();
             }
@@ -433,12 +433,12 @@ namespace NetUtility.SNMPMessenger
             SnmpResponse response = null;
             GetNextRequestPDU getNextRequestPdu = SnmpHelper.BuildGetNextPdu(oid);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getNextRequestPdu);
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout,snmpMessage);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout,snmpMessage);
+            if (responseSnmpMessage == null)
                 return null;
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetNextRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetNextRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -458,12 +458,12 @@ namespace NetUtility.SNMPMessenger
             SnmpResponse response = null;
             GetNextRequestPDU getNextRequestPdu = SnmpHelper.BuildGetNextPdu(oid);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, getNextRequestPdu);
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessageRP(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out receiveCache);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessageRP(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out receiveCache);
+            if (responseSnmpMessage == null)
                 return null;
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetNextRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetNextRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -478,10 +478,10 @@ namespace NetUtility.SNMPMessenger
             SnmpResponse response = null;
             // The cast throws if the bytes do not decode to a sequence, and no version or request
             // ID check is made, unlike GetNextRP01.
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetSnmpMessage((Asn1Sequence)BERHelper.Decode(receiveCache));
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetSnmpMessage((Asn1Sequence)BERHelper.Decode(receiveCache));
+            if (responseSnmpMessage == null)
                 return null;
-            response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+            response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             return response;
         }
 
@@ -544,12 +544,12 @@ namespace NetUtility.SNMPMessenger
             // The request is read back from the bytes passed in, so the ID check below matches the
             // reply to those bytes.
             SnmpMessage snmpMessage = SnmpHelper.GetSnmpMessage(BERHelper.Decode(messageBytes) as Asn1Sequence);
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessageWeithByte(IPAddress.Parse(agentIP), agentPort, receiveTimeout, messageBytes);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessageWithBytes(IPAddress.Parse(agentIP), agentPort, receiveTimeout, messageBytes);
+            if (responseSnmpMessage == null)
                 return null;
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetNextRequestPDU).RequestID == (resopnseSnmpMessage.PDU as GetResponsePDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && (snmpMessage.PDU as GetNextRequestPDU).RequestID == (responseSnmpMessage.PDU as GetResponsePDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }
@@ -677,14 +677,14 @@ namespace NetUtility.SNMPMessenger
             SnmpResponse response = null;
             SetRequestPDU setRequestPdu = SnmpHelper.BuildSetPdu( variableBindings);
             SnmpMessage snmpMessage = SnmpHelper.BuildSnmpMessage(SnmpHelper.SnmpVersion1, community, setRequestPdu);
-            SnmpMessage resopnseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout,snmpMessage);
-            if (resopnseSnmpMessage == null)
+            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout,snmpMessage);
+            if (responseSnmpMessage == null)
                 return null;
             // Direct casts are used here, so a reply whose PDU is not a response throws instead of
             // returning null.
-            if (resopnseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && ((SetRequestPDU)snmpMessage.PDU).RequestID == ((GetResponsePDU)resopnseSnmpMessage.PDU).RequestID)
+            if (responseSnmpMessage.Version == SnmpHelper.SnmpVersion1 && ((SetRequestPDU)snmpMessage.PDU).RequestID == ((GetResponsePDU)responseSnmpMessage.PDU).RequestID)
             {
-                response = SnmpHelper.BuildSnmpResponse(resopnseSnmpMessage.PDU as GetResponsePDU);
+                response = SnmpHelper.BuildSnmpResponse(responseSnmpMessage.PDU as GetResponsePDU);
             }
             return response;
         }

@@ -41,7 +41,7 @@ namespace NetUtility.SNMPMessenger
         /// Handles Inform-Request PDUs arriving at the dispatcher. Messages that fail to decode,
         /// are not version 2c, or carry another PDU type are dropped without raising anything.
         /// </summary>
-        private static void MessageDispatcher_OnReceiveRequest(object sender, MessageDispatchrArg e)
+        private static void MessageDispatcher_OnReceiveRequest(object sender, MessageDispatcherArg e)
         {
             IPEndPoint ipEnd = sender as IPEndPoint;
             byte[] msgData = e.Message;
@@ -91,7 +91,7 @@ namespace NetUtility.SNMPMessenger
         /// Handles Trap-v2 PDUs. It applies the same decoding, version check and binding extraction
         /// as the inform handler, and then raises the static event seen by every manager.
         /// </summary>
-        private static void MessageDispatcher_OnReceiveTrap(object sender, MessageDispatchrArg e)
+        private static void MessageDispatcher_OnReceiveTrap(object sender, MessageDispatcherArg e)
         {
             IPEndPoint ipEnd = sender as IPEndPoint;
             byte[] msgData = e.Message;
@@ -175,7 +175,7 @@ namespace NetUtility.SNMPMessenger
         /// sent. Only GetResponse and Report PDUs are accepted; any other PDU type throws
         /// InvalidOperationException.
         /// </summary>
-        private static SnmpResponse GetSnmpResponse(SnmpMessage responseMsg, Asn1Integer requsetID)
+        private static SnmpResponse GetSnmpResponse(SnmpMessage responseMsg, Asn1Integer requestID)
         {
             SnmpResponse response = null;
             if (responseMsg.Version == SnmpHelper.SnmpVersion2)
@@ -186,7 +186,7 @@ namespace NetUtility.SNMPMessenger
                     GetResponsePDU responsePDU = pdu as GetResponsePDU;
                     // Matching on request ID ensures that a late reply to an earlier request is
                     // not taken as the answer to this one.
-                    if (responsePDU.RequestID == requsetID)
+                    if (responsePDU.RequestID == requestID)
                     {
                         response = SnmpHelper.BuildSnmpResponse(responsePDU);
                     }
@@ -194,7 +194,7 @@ namespace NetUtility.SNMPMessenger
                 else if (pdu is ReportPDU)
                 {
                     ReportPDU responsePDU = pdu as ReportPDU;
-                    if (responsePDU.RequestID == requsetID)
+                    if (responsePDU.RequestID == requestID)
                     {
                         response = SnmpHelper.BuildSnmpResponse(responsePDU);
                     }
@@ -304,7 +304,7 @@ namespace NetUtility.SNMPMessenger
         {
             // The reply is matched against the request ID inside the caller's bytes.
             SnmpMessage requestMessage = SnmpHelper.GetSnmpMessage(BERHelper.Decode(messageBytes) as Asn1Sequence);
-            SnmpMessage responseMsg = SnmpHelper.GetResponseMessageWeithByte(IPAddress.Parse(agentIP), agentPort, receiveTimeout, messageBytes);
+            SnmpMessage responseMsg = SnmpHelper.GetResponseMessageWithBytes(IPAddress.Parse(agentIP), agentPort, receiveTimeout, messageBytes);
             if (responseMsg == null) return null;
             return SnmpV2cManager.GetSnmpResponse(responseMsg, ((GetNextRequestPDU)requestMessage.PDU).RequestID);
         }
