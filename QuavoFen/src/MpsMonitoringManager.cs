@@ -35,12 +35,12 @@ namespace QuavoFen
         private uint VID = 0x0483;
         private uint PID = 0x5750;
 
-        private string checkedIp = string.Empty;
+        private string lastIpCheckDate = string.Empty;
         private DateTime _lastExecutedTime = DateTime.UtcNow.AddHours(-1);
         private object _lock = new object();
         private object _loginLock = new object();
         private bool _isWindows = true;
-        private Dictionary<string, string> _prevMrs = new Dictionary<string, string>();
+        private Dictionary<string, string> _previousMonitoringRequests = new Dictionary<string, string>();
         private List<PrinterInfo>? _mPrinters;
         private List<MonitoringPrinterInfo>? _mMonitoringPrinters;
         private LoginInfo? _loginInfo;
@@ -135,15 +135,15 @@ namespace QuavoFen
                                     // The first report for an address is always sent in full; the
                                     // serialized request is kept per address so later passes can
                                     // tell whether anything changed.
-                                    if (!_prevMrs.ContainsKey(monitoringData.IpAddress))
+                                    if (!_previousMonitoringRequests.ContainsKey(monitoringData.IpAddress))
                                     {
                                         Task.Run(async () => await SendMonitoringDataToServer(monitoringData)).GetAwaiter().GetResult();
-                                        _prevMrs.Add(monitoringData.IpAddress, JsonConvert.SerializeObject(monitoringData));
+                                        _previousMonitoringRequests.Add(monitoringData.IpAddress, JsonConvert.SerializeObject(monitoringData));
                                     }
-                                    else if (!_prevMrs.ContainsValue(JsonConvert.SerializeObject(monitoringData)))
+                                    else if (!_previousMonitoringRequests.ContainsValue(JsonConvert.SerializeObject(monitoringData)))
                                     {
                                         Task.Run(async () => await SendMonitoringDataToServer(monitoringData)).GetAwaiter().GetResult();
-                                        _prevMrs[monitoringData.IpAddress] = JsonConvert.SerializeObject(monitoringData);
+                                        _previousMonitoringRequests[monitoringData.IpAddress] = JsonConvert.SerializeObject(monitoringData);
                                     }
                                     else
                                     {
@@ -249,15 +249,15 @@ namespace QuavoFen
 								{
 									if (monitoringData.status != 10)
 									{
-										if (!_prevMrs.ContainsKey(monitoringData.IpAddress))
+										if (!_previousMonitoringRequests.ContainsKey(monitoringData.IpAddress))
 										{
 											Task.Run(async () => await SendMonitoringDataToServer(monitoringData)).GetAwaiter().GetResult();
-											_prevMrs.Add(monitoringData.IpAddress, JsonConvert.SerializeObject(monitoringData));
+											_previousMonitoringRequests.Add(monitoringData.IpAddress, JsonConvert.SerializeObject(monitoringData));
 										}
-										else if (!_prevMrs.ContainsValue(JsonConvert.SerializeObject(monitoringData)))
+										else if (!_previousMonitoringRequests.ContainsValue(JsonConvert.SerializeObject(monitoringData)))
 										{
 											Task.Run(async () => await SendMonitoringDataToServer(monitoringData)).GetAwaiter().GetResult();
-											_prevMrs[monitoringData.IpAddress] = JsonConvert.SerializeObject(monitoringData);
+											_previousMonitoringRequests[monitoringData.IpAddress] = JsonConvert.SerializeObject(monitoringData);
 										}
 										else
 										{
@@ -267,8 +267,7 @@ namespace QuavoFen
 									} 
                                     else //HP 프린터 오프라인 중에서 장비 변화가 있는지 체크
                                     {
-                                        int retrn = SendOfflineStatusToServer(monitoringData);
-                                        if (retrn < 0) {
+                                        if (SendOfflineStatusToServer(monitoringData) < 0) {
                                             UpdateIfPrinterIPIsChanged();
                                         }
                                     }
@@ -313,11 +312,11 @@ namespace QuavoFen
         }
         private int SendOfflineStatusToServer(PrinterMonitoringDataRequest mr) {
             var ret = 0;
-            using var _ping = new Ping();
-            var result = _ping.Send(mr.IpAddress);
+            using var ping = new Ping();
+            var result = ping.Send(mr.IpAddress);
             if (result.Status != IPStatus.Success)
             {
-                var server_result = Task.Run(async () => await _deviceService.SetOffPrinterStatus(mr));
+                Task.Run(async () => await _deviceService.SetOffPrinterStatus(mr));
                 ret = -1;
             }
             return ret;
@@ -327,10 +326,10 @@ namespace QuavoFen
             bool changed = false;
             // The rescan for changed addresses runs at most once per local calendar day, keyed by
             // the date string, because a full subnet scan pings up to 254 hosts per local address.
-            if (checkedIp.Equals(System.DateTime.Now.ToString("yyyy/MM/dd"))) {
+            if (lastIpCheckDate.Equals(System.DateTime.Now.ToString("yyyy/MM/dd"))) {
                 return;
             }
-            checkedIp = System.DateTime.Now.ToString("yyyy/MM/dd");
+            lastIpCheckDate = System.DateTime.Now.ToString("yyyy/MM/dd");
             //프린터 오프라인일 때 ip 주소가 변경되었는지 체크후 ip 주소 변경
             List<PrinterInfo>? printerInfos = Scan();
             if (printerInfos?.Count > 0)
@@ -564,8 +563,8 @@ namespace QuavoFen
                         {
                             var cannonXmlService = new CannonPrinterXmlService();
                             string xml = string.Empty;
-                            var pre = monitoringData.ModelName.Contains("GX") ? "https" : "http";
-                            string url = string.Format(ruleInfo.BaseUrl, pre, monitoringData.IpAddress);
+                            var scheme = monitoringData.ModelName.Contains("GX") ? "https" : "http";
+                            string url = string.Format(ruleInfo.BaseUrl, scheme, monitoringData.IpAddress);
                             if (!ptl2710Xmls.ContainsKey(url))
                             {
                                 xml = Task.Run(async () => await cannonXmlService.GetXml(url)).GetAwaiter().GetResult();
@@ -740,23 +739,23 @@ namespace QuavoFen
             {
                 return null!;
             }
-            var v = findPrinterRule.VendorName;
-            var m = _snmpService.GetModelName(ipAddress, findPrinterRule.ModelNameOID.ToArray());
+            var printerVendor = findPrinterRule.VendorName;
+            var modelName = _snmpService.GetModelName(ipAddress, findPrinterRule.ModelNameOID.ToArray());
             // For these vendors the SNMP model name is trusted only when sysDesc contains it;
             // otherwise the text before the first ';' in sysDesc is used.
-            if (v.ToLower().StartsWith("fuji") || v.ToLower().StartsWith("samsung"))
+            if (printerVendor.ToLower().StartsWith("fuji") || printerVendor.ToLower().StartsWith("samsung"))
             {
-                if (!sysDesc.ToLower().Contains(m.ToLower()))
+                if (!sysDesc.ToLower().Contains(modelName.ToLower()))
                 {
-                    m = sysDesc.Split(';')[0];
+                    modelName = sysDesc.Split(';')[0];
                 }
             }
-            var s = _snmpService.GetSerialNumber(ipAddress, findPrinterRule.SerialOID.ToArray());
+            var serialNumber = _snmpService.GetSerialNumber(ipAddress, findPrinterRule.SerialOID.ToArray());
             var mac = Utils.GetMACAddressFromARP(ipAddress);
 
-            printer.VendorName = v;
-            printer.ModelName = m;
-            printer.SerialNumber = s;
+            printer.VendorName = printerVendor;
+            printer.ModelName = modelName;
+            printer.SerialNumber = serialNumber;
             printer.IpAddress = ipAddress;
             printer.MacAddress = mac;
             printer.DeviceSerial = _loginInfo.DeviceSerial;

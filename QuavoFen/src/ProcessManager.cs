@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
+using QuavoFen.Models;
 
 namespace QuavoFen
 {
@@ -14,13 +15,13 @@ namespace QuavoFen
             string procName = string.Empty;
             switch (serviceName)
             {
-                case "GalrotixMpsMonitoringService":
-                    procName = "TelraVo";
+                case MpsConstants.MONITORING_SVC_NAME:
+                    procName = MpsConstants.LINUX_MONITORING_PROCESS_NAME;
                     break;
-                case "GalrotixMpsUpdateService":
-                    procName = "SelreLin";
+                case MpsConstants.UPDATE_SVC_NAME:
+                    procName = MpsConstants.LINUX_UPDATE_PROCESS_NAME;
                     break;
-                case "QuavoFenUpdateService":
+                case MpsConstants.UPDATE_CORE_SVC_NAME:
                     procName = "ZenneRo";
                     break;
 
@@ -49,7 +50,7 @@ namespace QuavoFen
             else
             {
                 var execUnitFileName = GetProcessNameByServiceName(serviceName);
-                var execUnitPath = $"/root/GalrotixMpsServicesLinux/{execUnitFileName}";
+                var execUnitPath = MpsConstants.LINUX_SERVICES_PATH + execUnitFileName;
                 ActivateService(execUnitFileName, execUnitPath);
             }
         }
@@ -66,7 +67,7 @@ namespace QuavoFen
                 try
                 {
                     var execUnitFileName = GetProcessNameByServiceName(serviceName);
-                    var fileInfo = new FileInfo($"/root/GalrotixMpsServicesLinux/{execUnitFileName}");
+                    var fileInfo = new FileInfo(MpsConstants.LINUX_SERVICES_PATH + execUnitFileName);
                     return fileInfo.Exists;
                 }
                 catch
@@ -112,14 +113,11 @@ namespace QuavoFen
 
         public static Process ProcessStart(string path)
         {
-            var process = new Process();
-            process.StartInfo = new ProcessStartInfo
+            return Process.Start(new ProcessStartInfo
             {
                 UseShellExecute = true,
                 FileName = path
-            };
-
-            return Process.Start(process.StartInfo);
+            });
         }
 
         public static void ActivateService(string processName, string execFilePath)

@@ -36,10 +36,10 @@ namespace QuavoFen.Modules
             string deviceId = string.Empty;
             // Only the first device whose ID contains "vid_03f0" is used; with several matches the
             // rest are ignored.
-            var hDeviceDefs = (await _allFactories.GetConnectedDeviceDefinitionsAsync().ConfigureAwait(false))
+            var deviceDefinitions = (await _allFactories.GetConnectedDeviceDefinitionsAsync().ConfigureAwait(false))
                             .Where(d => d.DeviceId.Contains("vid_03f0"));
 
-            var device = hDeviceDefs.FirstOrDefault();
+            var device = deviceDefinitions.FirstOrDefault();
             // With no match the result is an empty string, not null.
             if (device != null)
             {
@@ -196,18 +196,18 @@ namespace QuavoFen.Modules
         public async Task<PrinterInfo> GetHpUsbPrinterInfo(Action<PrinterInfo> findedPrinterInfo)        // USB로 연결된 HP 프린터
         {
             string strDeviceId = string.Empty;
-            var hDeviceDefs = (await _allFactories.GetConnectedDeviceDefinitionsAsync().ConfigureAwait(false))
+            var deviceDefinitions = (await _allFactories.GetConnectedDeviceDefinitionsAsync().ConfigureAwait(false))
                             .Where(d => d.DeviceId.Contains("vid_03f0"));
 
-            var def = hDeviceDefs.FirstOrDefault();
-            if (def == null)
+            var deviceDefinition = deviceDefinitions.FirstOrDefault();
+            if (deviceDefinition == null)
             {
                 // The callback is invoked on every path, including when no device is found.
                 if (findedPrinterInfo != null) findedPrinterInfo(null);
                 return null;
             }
 
-            var device = await _allFactories.GetDeviceAsync(def).ConfigureAwait(false);
+            var device = await _allFactories.GetDeviceAsync(deviceDefinition).ConfigureAwait(false);
             PrinterXmlService xmlService = new PrinterXmlService();
 
             PrinterInfo pInfo = null;
@@ -262,12 +262,12 @@ namespace QuavoFen.Modules
         /// </summary>
         public async Task<IDevice> GetPrinterDevice(string deviceId)
         {
-            var hDeviceDefs = (await _allFactories.GetConnectedDeviceDefinitionsAsync().ConfigureAwait(false))
+            var deviceDefinitions = (await _allFactories.GetConnectedDeviceDefinitionsAsync().ConfigureAwait(false))
                             .Where(d => d.DeviceId == deviceId);
 
-            var def = hDeviceDefs.FirstOrDefault();
-            if (def == null) return null;
-            return await _allFactories.GetDeviceAsync(def).ConfigureAwait(false);
+            var deviceDefinition = deviceDefinitions.FirstOrDefault();
+            if (deviceDefinition == null) return null;
+            return await _allFactories.GetDeviceAsync(deviceDefinition).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -292,10 +292,10 @@ namespace QuavoFen.Modules
 
                     if (device.IsInitialized)
                     {
-                        byte[] wbytes = Encoding.ASCII.GetBytes(url);
-                        var writeBytes = await device.WriteAsync(wbytes).ConfigureAwait(false);
+                        byte[] urlBytes = Encoding.ASCII.GetBytes(url);
+                        var bytesWritten = await device.WriteAsync(urlBytes).ConfigureAwait(false);
 
-                        if (wbytes.Length == writeBytes)
+                        if (urlBytes.Length == bytesWritten)
                         {
                             while (true)
                             {
@@ -326,7 +326,7 @@ namespace QuavoFen.Modules
                             {
                                 // Removes chunk-size lines and the terminating chunk before
                                 // decoding.
-                                RemoveU0D50(ref readBytesList);
+                                RemoveChunkSizeLines(ref readBytesList);
                                 response = Encoding.UTF8.GetString(readBytesList.ToArray());
                                 // Keeps the text from the XML declaration onward; if "<?xml" is
                                 // absent, IndexOf gives -1 and Substring throws.
@@ -354,7 +354,7 @@ namespace QuavoFen.Modules
         /// Removes four bytes after each LF when they match one of the listed patterns ending in
         /// CR, then removes a 9-byte trailer CR LF CR LF '0' CR LF CR LF.
         /// </summary>
-        private void RemoveU0D50(ref List<byte> sources)
+        private void RemoveChunkSizeLines(ref List<byte> sources)
         {
             int i = 0, n;
             for (i = 0; i < sources.Count; i++)

@@ -50,11 +50,11 @@ namespace QuavoFen.Models
         /// <summary>
         /// Ends in a slash, so the names below concatenate directly into full executable paths.
         /// </summary>
-        public const string LINUX_DOMAIN_SOCKET_PATH = @"/root/GalrotixMpsServicesLinux/";
+        public const string LINUX_SERVICES_PATH = @"/root/GalrotixMpsServicesLinux/";
         public const string LINUX_MONITORING_PROCESS_NAME = @"TelraVo";
         public const string LINUX_UPDATE_PROCESS_NAME = @"SelreLin";
-        public const string LINUX_MONITORING_EXEC_PATH = LINUX_DOMAIN_SOCKET_PATH + LINUX_MONITORING_PROCESS_NAME;
-        public const string LINUX_UPDATE_EXEC_PATH = LINUX_DOMAIN_SOCKET_PATH + LINUX_UPDATE_PROCESS_NAME;
+        public const string LINUX_MONITORING_EXEC_PATH = LINUX_SERVICES_PATH + LINUX_MONITORING_PROCESS_NAME;
+        public const string LINUX_UPDATE_EXEC_PATH = LINUX_SERVICES_PATH + LINUX_UPDATE_PROCESS_NAME;
     }
 
     /// <summary>

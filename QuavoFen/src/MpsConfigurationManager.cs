@@ -33,8 +33,8 @@ namespace QuavoFen{
         public static void SetLoginInfo(LoginInfo loginInfo){
             
             
-            var write_data = JsonConvert.SerializeObject(loginInfo);
-            File.WriteAllText(Path.Combine(GetConfigurationFolder(), LoginInfoFileName), write_data);
+            var json = JsonConvert.SerializeObject(loginInfo);
+            File.WriteAllText(Path.Combine(GetConfigurationFolder(), LoginInfoFileName), json);
         }
 
         
@@ -51,13 +51,13 @@ namespace QuavoFen{
         }
 
         public static void SetPrinterInfos(List<PrinterInfo> printerInfos) {
-            var write_data = JsonConvert.SerializeObject(printerInfos);
-            File.WriteAllText(Path.Combine(GetConfigurationFolder(),PrinterInfoFileName), write_data);
+            var json = JsonConvert.SerializeObject(printerInfos);
+            File.WriteAllText(Path.Combine(GetConfigurationFolder(),PrinterInfoFileName), json);
         }
         public static void SetDeviceInfo(DeviceInfo deviceInfo)
         {
-            var write_data = JsonConvert.SerializeObject(deviceInfo);
-            File.WriteAllText(Path.Combine(GetConfigurationFolder(), DeviceInfoFileName), write_data);
+            var json = JsonConvert.SerializeObject(deviceInfo);
+            File.WriteAllText(Path.Combine(GetConfigurationFolder(), DeviceInfoFileName), json);
         }
 
         public static DeviceInfo? GetDeviceInfo()

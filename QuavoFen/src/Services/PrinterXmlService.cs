@@ -41,13 +41,13 @@ namespace QuavoFen.Services
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                var twnDevice = await usbDeviceHpPrinter.GetPrinterDevice(deviceId);
+                var printerDevice = await usbDeviceHpPrinter.GetPrinterDevice(deviceId);
 
-                if (twnDevice != null && baseUrl.Contains("/DevMgmt"))
+                if (printerDevice != null && baseUrl.Contains("/DevMgmt"))
                 {
                     var xmlUrl = GetHpDeviceUrl(baseUrl);
 
-                    var xmlString = await usbDeviceHpPrinter.doGetXml(twnDevice, xmlUrl);
+                    var xmlString = await usbDeviceHpPrinter.doGetXml(printerDevice, xmlUrl);
 
                     if (xmlString == null)
                         return null;
@@ -71,13 +71,13 @@ namespace QuavoFen.Services
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                var twnDevice = await usbDeviceHpPrinter.GetPrinterDevice(deviceId);
+                var printerDevice = await usbDeviceHpPrinter.GetPrinterDevice(deviceId);
 
-                if (twnDevice != null && baseUrl.Contains("/DevMgmt"))
+                if (printerDevice != null && baseUrl.Contains("/DevMgmt"))
                 {
                     var xmlUrl = GetHpDeviceUrl(baseUrl);
 
-                    return await usbDeviceHpPrinter.doGetXml(twnDevice, xmlUrl);
+                    return await usbDeviceHpPrinter.doGetXml(printerDevice, xmlUrl);
                 }
             }
             return null;

@@ -48,36 +48,31 @@ namespace QuavoFen.Services
         public async Task<LoginAgentResponse> DeviceLogin(LoginInfo loginInfo)
         {
             string response = await new NetworkManager().doPost(BaseUrl + LoginUrl, loginInfo);
-            LoginAgentResponse apiResp = JsonConvert.DeserializeObject<LoginAgentResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<LoginAgentResponse>(response);
         }
 
         public async Task<MPSApiResponse> SendIBlockNotification(IBlockCicsInfo notification)
         {
             string response = await new NetworkManager().doPost(BaseUrl + IBlockNotificationUrl, notification);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<FindPrinterRuleResponse> GetFindPrinterRule(Dictionary<string, string> dicData)
         {
             var response = await new NetworkManager().doPost(BaseUrl + FindPrinterUrl, dicData);
-            var apiResp = JsonConvert.DeserializeObject<FindPrinterRuleResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<FindPrinterRuleResponse>(response);
         }
 
         public async Task<MPSApiResponse> SyncRegisteredPrinters(List<PrinterInfo> printerInfos)
         {
             var response = await new NetworkManager().doPost(BaseUrl + SyncRegisteredPrinterUrl, printerInfos);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<MPSApiResponse> SyncClearedPrinters(string deviceSerial)
         {
             var response = await new NetworkManager().doPost(BaseUrl + SyncClearedPrinterUrl, deviceSerial);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<string> GetLatestInstallerVersion()
@@ -89,98 +84,84 @@ namespace QuavoFen.Services
         public async Task<MPSApiResponse> SyncSearchedPrinters(List<PrinterInfo> printerInfos)
         {
             var response = await new NetworkManager().doPost(BaseUrl + SyncSearchedPrinterUrl, printerInfos);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<List<PrinterSeries>> GetPrinterSeries()
         {
             string response = await new NetworkManager().doPost(BaseUrl + GetPrinterSeriesUrl, string.Empty);
-            List<PrinterSeries> apiResp = JsonConvert.DeserializeObject<List<PrinterSeries>>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<List<PrinterSeries>>(response);
         }
 
         public async Task<List<PrinterRuleInfo>> GetPrinterRules(PrinterRuleRequest request)
         {
             string response = await new NetworkManager().doPost(BaseUrl + GetPrinterRulesUrl, request);
-            List<PrinterRuleInfo> apiResp = JsonConvert.DeserializeObject<List<PrinterRuleInfo>>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<List<PrinterRuleInfo>>(response);
         }
 
         public async Task<CommandResponse> GetCommands(CommandRequest request)
         {
             string response = await new NetworkManager().doPost(BaseUrl + GetCommandsUrl, request);
-            CommandResponse apiResp = JsonConvert.DeserializeObject<CommandResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<CommandResponse>(response);
         }
 
         public async Task<MPSApiResponse> SetCommandResult(CommandResult request)
         {
             string response = await new NetworkManager().doPost(BaseUrl + SetCommandResultUrl, request);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<MPSApiResponse> SendMonitoringDataToServer(PrinterMonitoringDataRequest monitoringDataRequest)
         {
             string response = await new NetworkManager().doPost(BaseUrl + SendMonitoringDataToServerUrl, monitoringDataRequest);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<MPSApiResponse> UpdateCollectedTimes(PrinterMonitoringDataRequest monitoringDataRequest)
         {
             string response = await new NetworkManager().doPost(BaseUrl + UpdateCollectedTimesUrl, monitoringDataRequest);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<MonitoringSettings> GetMonitoringSettings(MonitoringSettingsRequest request)
         {
             var response = await new NetworkManager().doPost(BaseUrl + GetMonitoringSettingsUrl, request);
-            MonitoringSettings apiResp = JsonConvert.DeserializeObject<MonitoringSettings>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MonitoringSettings>(response);
         }
 
         public async Task<List<string>> GetManuallyAddPrinters()
         {
             var response = await new NetworkManager().doPost(BaseUrl + GetManuallyPrintersUrl);
-            List<string> apiResp = JsonConvert.DeserializeObject<List<string>>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<List<string>>(response);
         }
 
         public async Task<MPSApiResponse> SetOffPrinterStatus(PrinterMonitoringDataRequest monitoringDataRequest)
         {
             string response = await new NetworkManager().doPost(BaseUrl + SetOffPrinterStatusUrl, monitoringDataRequest);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<MonitoringPrinter> GetMonitoringPrinter(PrinterInfo printer)
         {
             var response = await new NetworkManager().doPost(BaseUrl + GetMonitoringPrinterUrl, printer);
-            MonitoringPrinter apiResp = JsonConvert.DeserializeObject<MonitoringPrinter>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MonitoringPrinter>(response);
         }
 
         public async Task<MPSApiResponse> SendMonitoringErrorToServer(MpsSendingErrorData mpsSendingErrorData)
         {
             string response = await new NetworkManager().doPost(BaseUrl + SendMonitoringErrorToServerUrl, mpsSendingErrorData);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
 
         public async Task<MPSApiResponse> SendMIBToServer(Models.SendMibData param)
         {
             string response = await new NetworkManager().doPost(BaseUrl + SendMIBToServerUrl, param);
-            MPSApiResponse apiResp = JsonConvert.DeserializeObject<MPSApiResponse>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<MPSApiResponse>(response);
         }
         public async Task<List<SearchedPrinter>> GetRegisteredAccountPrinters(DeviceInfo param)
         {
             string response = await new NetworkManager().doPost(BaseUrl + GetRegisteredAccountPrintersUrl, param);
-            List<SearchedPrinter> apiResp = JsonConvert.DeserializeObject<List<SearchedPrinter>>(response);
-            return apiResp;
+            return JsonConvert.DeserializeObject<List<SearchedPrinter>>(response);
         }
     }
 }

@@ -260,12 +260,12 @@ namespace QuavoFen
                     break;
 
                 case CMD_PRINTER_UPT_3:
-                    var printerToUpt = _mPrinters.First(p => p.SerialNumber.Equals(printerSerial) && p.IpAddress.Equals(printerIp));
+                    var printerToUpdate = _mPrinters.First(p => p.SerialNumber.Equals(printerSerial) && p.IpAddress.Equals(printerIp));
                     // Data must parse as an integer; otherwise nothing is written but the command
                     // is still reported as OK.
-                    if (printerToUpt != null && int.TryParse(commandResponse.CmdData.Data, out int ciss))
+                    if (printerToUpdate != null && int.TryParse(commandResponse.CmdData.Data, out int ciss))
                     {
-                        printerToUpt.CISS = int.Parse(commandResponse.CmdData.Data);
+                        printerToUpdate.CISS = int.Parse(commandResponse.CmdData.Data);
                         MpsConfigurationManager.SetPrinterInfos(_mPrinters);
                     }
                     await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
@@ -314,8 +314,8 @@ namespace QuavoFen
                 case CMD_GET_CONFIG:
                     // The tuple carries the file content or a stack trace together with the result
                     // code.
-                    var r = GetConfigurationInfo(commandResponse);
-                    await SendCmdResult(commandResponse, 3, r.res, r.data);
+                    var configuration = GetConfigurationInfo(commandResponse);
+                    await SendCmdResult(commandResponse, 3, configuration.res, configuration.data);
                     break;
 
                 case CMD_SET_CONFIG:
@@ -394,8 +394,8 @@ namespace QuavoFen
             var res = 1;
             try
             {
-                var ddata = JsonConvert.DeserializeObject<CmdConfigInfo>(commandResponse.CmdData.Data);
-                data = MpsConfigurationManager.GetConfigInfo(ddata.FileName);
+                var configInfo = JsonConvert.DeserializeObject<CmdConfigInfo>(commandResponse.CmdData.Data);
+                data = MpsConfigurationManager.GetConfigInfo(configInfo.FileName);
             }
             catch (Exception ex)
             {
