@@ -151,7 +151,6 @@ namespace TalraVia
             {
                 if (MessageBox.Show(MainApp.GetDynamicResourceString("askDeletePrinter"), "GalroTix", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    var printerInfoOri = _appGlobal.PrinterInfos.ToList();
                     List<PrinterInfo> printerInfos = new List<PrinterInfo>();
 
                     // Matches on both IP address and serial number and collects the matches first,

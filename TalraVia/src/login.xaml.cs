@@ -60,25 +60,25 @@ namespace TalraVia
             binding.Mode = BindingMode.TwoWay;
             rentalcompanyIdTextBox.SetBinding(TextBox.TextProperty, binding);
 
-            var binding_LoginId = new Binding("LoginId");
-            binding_LoginId.Source = loginViewModel.AppGlobal.LoginInfo;
-            binding_LoginId.Mode = BindingMode.TwoWay;
-            idTextBox.SetBinding(TextBox.TextProperty, binding_LoginId);
+            var loginIdBinding = new Binding("LoginId");
+            loginIdBinding.Source = loginViewModel.AppGlobal.LoginInfo;
+            loginIdBinding.Mode = BindingMode.TwoWay;
+            idTextBox.SetBinding(TextBox.TextProperty, loginIdBinding);
 
-            var binding_AccountId = new Binding("AccountId");
-            binding_AccountId.Source = loginViewModel.AppGlobal.LoginInfo;
-            binding_AccountId.Mode = BindingMode.TwoWay;
-            accountIdTextBox.SetBinding(TextBox.TextProperty, binding_AccountId);
+            var accountIdBinding = new Binding("AccountId");
+            accountIdBinding.Source = loginViewModel.AppGlobal.LoginInfo;
+            accountIdBinding.Mode = BindingMode.TwoWay;
+            accountIdTextBox.SetBinding(TextBox.TextProperty, accountIdBinding);
 
-            var binding_InstallDept = new Binding("InstallDept");
-            binding_InstallDept.Source = loginViewModel.AppGlobal.LoginInfo;
-            binding_InstallDept.Mode = BindingMode.TwoWay;
-            installDeptTextBox.SetBinding(TextBox.TextProperty, binding_InstallDept);
+            var installDeptBinding = new Binding("InstallDept");
+            installDeptBinding.Source = loginViewModel.AppGlobal.LoginInfo;
+            installDeptBinding.Mode = BindingMode.TwoWay;
+            installDeptTextBox.SetBinding(TextBox.TextProperty, installDeptBinding);
 
-            var binding_VersionInfo = new Binding("VersionInfoText");
-            binding_VersionInfo.Source = loginViewModel;
-            binding_VersionInfo.Mode = BindingMode.TwoWay;
-            versionInfo.SetBinding(TextBlock.TextProperty, binding_VersionInfo);
+            var versionInfoBinding = new Binding("VersionInfoText");
+            versionInfoBinding.Source = loginViewModel;
+            versionInfoBinding.Mode = BindingMode.TwoWay;
+            versionInfo.SetBinding(TextBlock.TextProperty, versionInfoBinding);
 
             // Colour and weight are set in code because they follow IsOldVersion: red and bold
             // when old, black and normal otherwise.
@@ -152,8 +152,8 @@ namespace TalraVia
 
         private void cbLang_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var cb = sender as ComboBox;
-            ComboBoxItem item = cb.SelectedItem as ComboBoxItem;
+            var comboBox = sender as ComboBox;
+            ComboBoxItem item = comboBox.SelectedItem as ComboBoxItem;
             // The item's x:Name ("ko_KR" or "en_US") serves as the language name.
             SetLanguageDictionary(item.Name, false);
 

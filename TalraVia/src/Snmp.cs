@@ -31,7 +31,7 @@ namespace TalraVia
 
             // An empty string is returned on an exception, an error status or no reply. Callers
             // treat empty as "not found".
-            string res_str = "";
+            string resultValue = "";
             if (result != null)
             {
                 if (result.Pdu.ErrorStatus != 0)
@@ -46,7 +46,7 @@ namespace TalraVia
                         result.Pdu.VbList[0].Oid.ToString(),
                         SnmpConstants.GetTypeName(result.Pdu.VbList[0].Value.Type),
                         result.Pdu.VbList[0].Value.ToString());
-                    res_str = result.Pdu.VbList[0].Value.ToString();
+                    resultValue = result.Pdu.VbList[0].Value.ToString();
                 }
             }
             else
@@ -54,7 +54,7 @@ namespace TalraVia
                 System.Console.WriteLine("No response received from SNMP agent.");
             }
             target.Close();
-            return res_str;
+            return resultValue;
         }
 
         public string GetSysDesc(string ipAddress)

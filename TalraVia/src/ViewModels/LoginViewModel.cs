@@ -114,8 +114,8 @@ namespace TalraVia.ViewModels
                 return;
             if (versionCompare(_pcAgentVersion, _latestInstallerVersion) < 0)
             {
-                string downdateVersionInfo = MainApp.GetDynamicResourceString("installVersionInformation");
-                VersionInfoText = downdateVersionInfo.Replace("{pcAgentVersion}", _pcAgentVersion).Replace("{latestInstallerVersion}", _latestInstallerVersion);
+                string oldVersionInfo = MainApp.GetDynamicResourceString("installVersionInformation");
+                VersionInfoText = oldVersionInfo.Replace("{pcAgentVersion}", _pcAgentVersion).Replace("{latestInstallerVersion}", _latestInstallerVersion);
                 IsOldVersion = true;
             }
             else
@@ -131,15 +131,15 @@ namespace TalraVia.ViewModels
         /// </summary>
         private int versionCompare(string v1, string v2)
         {
-            var vers1 = v1.Split('.');
-            var vers2 = v2.Split('.');
-            for (int i = 0; i < Math.Max(vers1.Length, vers2.Length); i++)
+            var parts1 = v1.Split('.');
+            var parts2 = v2.Split('.');
+            for (int i = 0; i < Math.Max(parts1.Length, parts2.Length); i++)
             {
-                int.TryParse(i < vers1.Length ? vers1[i] : "0", out var v);
-                int.TryParse(i < vers2.Length ? vers2[i] : "0", out var v2_i);
-                if (v.CompareTo(v2_i) != 0)
+                int.TryParse(i < parts1.Length ? parts1[i] : "0", out var part1);
+                int.TryParse(i < parts2.Length ? parts2[i] : "0", out var part2);
+                if (part1.CompareTo(part2) != 0)
                 {
-                    return v.CompareTo(v2_i);
+                    return part1.CompareTo(part2);
                 }
             }
             return 0;
@@ -200,14 +200,14 @@ namespace TalraVia.ViewModels
                     InstallDept = _appGlobal.LoginInfo.InstallDept,
                     LoginId = _appGlobal.LoginInfo.LoginId,
                     Password = _appGlobal.LoginInfo.Password,
-                    Mac = MakeMaskedMacAddresss(System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()),
+                    Mac = MakeMaskedMacAddress(System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()),
                     Ip = PrinterUtils.GetLocalIPs().FirstOrDefault(),
                     OsVersion = Environment.OSVersion.VersionString,
                     PgVersion = ver,
                     DeviceSerial = deviceSerial,
                     ManualYn = "Y"
                 };
-                // An empty MAC means MakeMaskedMacAddresss already showed its own message, so this
+                // An empty MAC means MakeMaskedMacAddress already showed its own message, so this
                 // check stops the login.
                 if (loginInfo.Mac.Length == 0)
                 {
@@ -277,7 +277,7 @@ namespace TalraVia.ViewModels
         /// Returns the adapter MAC as six colon-separated pairs, or "" after telling the user why
         /// none is available.
         /// </summary>
-        private string MakeMaskedMacAddresss(System.Net.NetworkInformation.NetworkInterface[] networkInterfaces)
+        private string MakeMaskedMacAddress(System.Net.NetworkInformation.NetworkInterface[] networkInterfaces)
         {
             var networkInterface = PrinterUtils.IsNetworkAvailable();
             if (networkInterface == null)
@@ -291,14 +291,14 @@ namespace TalraVia.ViewModels
             // "15operator01", formatted "15:op:er:at:or:01".
             if (macAddress.Length < 12 && _appGlobal.LoginInfo != null)
             {
-                var tmp = (_appGlobal.LoginInfo.RentalCompanyId + _appGlobal.LoginInfo.AccountId).ToString() + _appGlobal.LoginInfo.LoginId;
-                if (tmp.Length < 12)
+                var idBasedAddress = (_appGlobal.LoginInfo.RentalCompanyId + _appGlobal.LoginInfo.AccountId).ToString() + _appGlobal.LoginInfo.LoginId;
+                if (idBasedAddress.Length < 12)
                 {
                     MessageBox.Show(MainApp.GetDynamicResourceString("noValidMac"), "GalroTix");
                     return "";
                 }
                 else
-                    macAddress = tmp;
+                    macAddress = idBasedAddress;
             }
 
             // Only the first 12 characters are used; anything longer is cut off.
