@@ -142,7 +142,7 @@ namespace QuavoFen
                 }
                 catch (Exception ex)
                 {
-                    await SendCmdResult(response, 3, CMD_RESULT_FAIL, ex.StackTrace);
+                    await SendCmdResult(response, CMD_STATUS_END, CMD_RESULT_FAIL, ex.StackTrace);
                     _logger.LogError($"ProcessCommands - {response.CmdData.CommandType}  : {ex.Message}");
                 }
 
@@ -197,21 +197,21 @@ namespace QuavoFen
                     if (ipAddress != null)
                     {
                         await HeadSort(ipAddress);
-                        await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                        await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     }
                     break;
                 case CMD_HEAD_CLEAN:
                     if (ipAddress != null)
                     {
                         await HeadClean(ipAddress);
-                        await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                        await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     }
                     break;
                 case CMD_TEST_PAGE:
                     if (ipAddress != null)
                     {
                         await PrintTestPage(ipAddress);
-                        await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                        await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     }
                     break;
 
@@ -220,7 +220,7 @@ namespace QuavoFen
                 case CMD_PRINTER_UPT:
                     // Reported as OK whether or not the update changed anything.
                     await UpdatePrinterCommand(commandResponse, ipAddress);
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     break;
 
                 case CMD_PRINTER_ADD_3: // device-agent 통합 하면서 호환성 문제로 추가 
@@ -242,7 +242,7 @@ namespace QuavoFen
                             await _mpsMonitoringManager.SendRegList();
                         }
                     }
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     break;
 
                 case CMD_PRINTER_DEL_3: // device-agent 통합 하면서 호환성 문제로 추가 
@@ -256,7 +256,7 @@ namespace QuavoFen
                         MpsConfigurationManager.SetPrinterInfos(_mPrinters);
                         await _mpsMonitoringManager.SendRegList();
                     }
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     break;
 
                 case CMD_PRINTER_UPT_3:
@@ -268,7 +268,7 @@ namespace QuavoFen
                         printerToUpdate.CISS = int.Parse(commandResponse.CmdData.Data);
                         MpsConfigurationManager.SetPrinterInfos(_mPrinters);
                     }
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     break;
 
                 case CMD_GET_MONITORING_DATA_3: // device-agent 통합 하면서 호환성 문제로 추가 
@@ -276,13 +276,13 @@ namespace QuavoFen
                     if (printerInfo != null && printerInfo.SerialNumber.Equals(printerSerial))
                     {
                         _mpsMonitoringManager.MpsMonitoringServiceSync(new List<PrinterInfo>{ printerInfo});
-                        await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                        await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     }
                     else
                     {
                         // A serial mismatch or no SNMP answer is still reported with result OK,
                         // with the message carried only in the result data.
-                        await SendCmdResult(commandResponse, 3, CMD_RESULT_OK, "Different Serial Printer");
+                        await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK, "Different Serial Printer");
                     }
                     break;
 
@@ -294,7 +294,7 @@ namespace QuavoFen
                 case CMD_PRINTER_REGLIST:
 
                     await _mpsMonitoringManager.SendRegList();
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     break;
 
                 case CMD_ENABLE_PRINTER_WITH_CONFIG:
@@ -302,20 +302,20 @@ namespace QuavoFen
                     if (ipAddress != null)
                     {
                         await EnableOrDisablePrinter(commandResponse.CmdData.Data, ipAddress);
-                        await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                        await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     }
                     break;
 
                 case CMD_SEARCH_PRINTER:
                     await _mpsMonitoringManager.ScanAndSyncToServer();
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK);
                     break;
 
                 case CMD_GET_CONFIG:
                     // The tuple carries the file content or a stack trace together with the result
                     // code.
                     var configuration = GetConfigurationInfo(commandResponse);
-                    await SendCmdResult(commandResponse, 3, configuration.res, configuration.data);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, configuration.res, configuration.data);
                     break;
 
                 case CMD_SET_CONFIG:
@@ -325,17 +325,17 @@ namespace QuavoFen
 
                 case CMD_GET_APP_LOG:
                     var appLog = GetLogContent("app");
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK, appLog);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK, appLog);
                     break;
 
                 case CMD_GET_UPDATE_LOG:
                     var updatorLog = GetLogContent("updator");
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK, updatorLog);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK, updatorLog);
                     break;
 
                 case CMD_GET_MONITORING_LOG:
                     var monLog = GetLogContent("monitoring");
-                    await SendCmdResult(commandResponse, 3, CMD_RESULT_OK, monLog);
+                    await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK, monLog);
                     break;
 
                 // Unknown command types are dropped without a result being sent.
@@ -369,7 +369,7 @@ namespace QuavoFen
         async Task SetConfigurationInfo(CommandResponse commandResponse)
         {
             var err = string.Empty;
-            var res = 1;
+            var res = CMD_RESULT_OK;
 
             try
             {
@@ -385,13 +385,13 @@ namespace QuavoFen
                 res = CMD_RESULT_FAIL;
             }
 
-            await SendCmdResult(commandResponse, 3, res, err);
+            await SendCmdResult(commandResponse, CMD_STATUS_END, res, err);
         }
 
         (string data, int res) GetConfigurationInfo(CommandResponse commandResponse)
         {
             var data = string.Empty;
-            var res = 1;
+            var res = CMD_RESULT_OK;
             try
             {
                 var configInfo = JsonConvert.DeserializeObject<CmdConfigInfo>(commandResponse.CmdData.Data);
@@ -531,7 +531,7 @@ namespace QuavoFen
             // A command without any resolvable address gets no result sent.
             if (ipAddress == null) return;
             List<KeyValuePair<string, string>> tmSnmpWalkResult = _snmpService.GetLexTmSnmpWalk(ipAddress);
-            await SendCmdResult(commandResponse, 3, 1, JsonConvert.SerializeObject(tmSnmpWalkResult));
+            await SendCmdResult(commandResponse, CMD_STATUS_END, CMD_RESULT_OK, JsonConvert.SerializeObject(tmSnmpWalkResult));
 
         }
 
