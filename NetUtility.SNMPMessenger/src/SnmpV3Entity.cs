@@ -617,7 +617,7 @@ namespace NetUtility.SNMPMessenger
         private Timer _syncEngineTimeTimer;
         private static int _selfEngineBoot;
         private static int _selfEngineTime;
-        private readonly object _syncTargetEngineTimeBar = new object();
+        private readonly object _syncTargetEngineTimeLock = new object();
         /// <summary>
         /// 대상을 식별함으로써 V3Entity 을 생성합니다 .
         /// </summary>
@@ -676,7 +676,7 @@ namespace NetUtility.SNMPMessenger
         /// </summary>
         private void SyncTargetEngineTimeTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            lock (_syncTargetEngineTimeBar)
+            lock (_syncTargetEngineTimeLock)
             {
                 if (TargetEngineTime < int.MaxValue)
                     TargetEngineTime++;
@@ -700,7 +700,7 @@ namespace NetUtility.SNMPMessenger
             bool b;
             byte[] id;
             int boot, time;
-            lock (_syncTargetEngineTimeBar)
+            lock (_syncTargetEngineTimeLock)
             {
                 b = DiscoveryEntity(TargetIP, TargetPort, ReceiveTimeout, TargetUserName, out id, out boot, out time);
                 TargetEngineBoot = boot;
