@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using QuavoFen;
 using QuavoFen.Models;
 using QuavoFen.Services;
 
@@ -18,7 +17,7 @@ namespace QuavoFen
         private readonly bool isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
         private readonly bool isLinux = RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
         private readonly bool isOSX = RuntimeInformation.IsOSPlatform(OSPlatform.OSX);
-        private System.Collections.Generic.List<UpdateVersionInfo> _currentVersions;
+        private List<UpdateVersionInfo> _currentVersions;
         private string _callerAppName;
         private LoginInfo _loginInfo;
         private UpdateService _updateService;
@@ -69,7 +68,7 @@ namespace QuavoFen
             }
         }
 
-        private void ProcessSuccessResponse(System.Collections.Generic.List<UpdateVersionInfo> updateVersionInfos)
+        private void ProcessSuccessResponse(List<UpdateVersionInfo> updateVersionInfos)
         {
             var updated = false;
             var baseDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -113,14 +112,14 @@ namespace QuavoFen
             }
             else if("COU".Equals(updateInfo.AppType))
             {
-                ProcessManager.StopService("QuavoFenUpdateService");
+                ProcessManager.StopService(MpsConstants.UPDATE_CORE_SVC_NAME);
                 try
                 {
                     File.Move(copyToFile, execFilePath, true);
                 }
                 finally
                 {
-                    ProcessManager.StartService("QuavoFenUpdateService");
+                    ProcessManager.StartService(MpsConstants.UPDATE_CORE_SVC_NAME);
                 }
             }
 
