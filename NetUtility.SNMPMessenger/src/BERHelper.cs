@@ -32,7 +32,8 @@ namespace NetUtility.SNMPMessenger
         };
 
         /// <summary>
-        /// The varbind values read by the last DecodeAndReadValues, as text, in the order they came.
+        /// The varbind values read by the last DecodeAndReadValues, as text, in the order they
+        /// came.
         /// </summary>
         public static List<string> readValues = new List<string>();
 

@@ -262,7 +262,7 @@ namespace NetUtility.SNMPMessenger
             messageBytes = null;
             // The parsed reply is discarded; the method is called only for the bytes it puts in
             // messageBytes.
-            SnmpMessage responseSnmpMessage = SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out messageBytes);
+            SnmpHelper.GetResponseMessage(IPAddress.Parse(agentIP), agentPort, receiveTimeout, snmpMessage, out messageBytes);
         }
         /// <summary>
         /// Gets the send bytes data.
